@@ -1,0 +1,138 @@
+// Plain stand-in for Unity's engine (UnityEngine): value types with real maths.
+using System;
+using System.Text.Json.Serialization;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    /// <summary>Axis-aligned box stored as centre and half-size.</summary>
+    [Serializable]
+    public struct Bounds : IEquatable<Bounds>, IFormattable
+    {
+        public Vector3 center;
+        public Vector3 extents;
+
+        public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
+
+        [JsonIgnore] public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
+        [JsonIgnore] public Vector3 min { get => center - extents; set => SetMinMax(value, max); }
+        [JsonIgnore] public Vector3 max { get => center + extents; set => SetMinMax(min, value); }
+
+        public void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }
+        public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
+        public void Encapsulate(Bounds b) { Encapsulate(b.center - b.extents); Encapsulate(b.center + b.extents); }
+        public void Expand(float amount) { extents += new Vector3(amount, amount, amount) * 0.5f; }
+        public void Expand(Vector3 amount) { extents += amount * 0.5f; }
+
+        public bool Contains(Vector3 p)
+        {
+            Vector3 lo = min, hi = max;
+            return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
+        }
+
+        public bool Intersects(Bounds b)
+        {
+            Vector3 lo = min, hi = max, blo = b.min, bhi = b.max;
+            return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
+        }
+
+        public Vector3 ClosestPoint(Vector3 p)
+        {
+            Vector3 lo = min, hi = max;
+            return new Vector3(Math.Clamp(p.x, lo.x, hi.x), Math.Clamp(p.y, lo.y, hi.y), Math.Clamp(p.z, lo.z, hi.z));
+        }
+
+        public float SqrDistance(Vector3 p) => (ClosestPoint(p) - p).sqrMagnitude;
+
+        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
+
+        /// <summary>Slab test; distance is 0 when the origin is inside the box.</summary>
+        public bool IntersectRay(Ray ray, out float distance)
+        {
+            distance = 0f;
+            Vector3 lo = min, hi = max, o = ray.origin, d = ray.direction;
+            float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
+            for (int i = 0; i < 3; i++)
+            {
+                if (MathF.Abs(d[i]) < 1e-12f)
+                {
+                    if (o[i] < lo[i] || o[i] > hi[i]) return false;
+                    continue;
+                }
+                float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
+                if (t1 > t2) (t1, t2) = (t2, t1);
+                if (t1 > tmin) tmin = t1;
+                if (t2 < tmax) tmax = t2;
+                if (tmin > tmax) return false;
+            }
+            if (tmax < 0f) return false;
+            distance = tmin > 0f ? tmin : 0f;
+            return true;
+        }
+
+        public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
+        public static bool operator !=(Bounds a, Bounds b) => !(a == b);
+        public bool Equals(Bounds o) => center.Equals(o.center) && extents.Equals(o.extents);
+        public override bool Equals(object obj) => obj is Bounds b && Equals(b);
+        public override int GetHashCode() => HashCode.Combine(center, extents);
+        public override string ToString() => ToString(null, null);
+        public string ToString(string format) => ToString(format, null);
+        public string ToString(string format, IFormatProvider provider) =>
+            $"Center: {center.ToString(format, provider)}, Extents: {extents.ToString(format, provider)}";
+    }
+
+    [Serializable]
+    public struct Ray : IFormattable
+    {
+        public Vector3 origin;
+        public Vector3 direction;
+
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+        public Vector3 GetPoint(float distance) => origin + direction * distance;
+
+        public override string ToString() => ToString(null, null);
+        public string ToString(string format) => ToString(format, null);
+        public string ToString(string format, IFormatProvider provider) =>
+            $"Origin: {origin.ToString(format, provider)}, Dir: {direction.ToString(format, provider)}";
+    }
+
+    /// <summary>Plane of points p with Dot(normal, p) + distance == 0.</summary>
+    [Serializable]
+    public struct Plane : IFormattable
+    {
+        public Vector3 normal;
+        public float distance;
+
+        public Plane(Vector3 inNormal, Vector3 inPoint) { normal = inNormal.normalized; distance = -Vector3.Dot(normal, inPoint); }
+        public Plane(Vector3 inNormal, float d) { normal = inNormal.normalized; distance = d; }
+        public Plane(Vector3 a, Vector3 b, Vector3 c) { normal = Vector3.Cross(b - a, c - a).normalized; distance = -Vector3.Dot(normal, a); }
+
+        [JsonIgnore] public Plane flipped => new Plane { normal = -normal, distance = -distance };
+        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint) => this = new Plane(inNormal, inPoint);
+        public void Set3Points(Vector3 a, Vector3 b, Vector3 c) => this = new Plane(a, b, c);
+        public void Flip() { normal = -normal; distance = -distance; }
+        public void Translate(Vector3 t) { distance -= Vector3.Dot(normal, t); }
+        public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(normal, p) + distance;
+        public bool GetSide(Vector3 p) => GetDistanceToPoint(p) > 0f;
+        public bool SameSide(Vector3 a, Vector3 b) => GetSide(a) == GetSide(b);
+        public Vector3 ClosestPointOnPlane(Vector3 p) => p - normal * GetDistanceToPoint(p);
+
+        /// <summary>True when the ray hits the front or back in front of its origin; enter is the distance along it.</summary>
+        public bool Raycast(Ray ray, out float enter)
+        {
+            float vd = Vector3.Dot(ray.direction, normal), nd = -Vector3.Dot(ray.origin, normal) - distance;
+            if (MathF.Abs(vd) < 1e-12f) { enter = 0f; return false; }
+            enter = nd / vd;
+            return enter > 0f;
+        }
+
+        public override string ToString() => ToString(null, null);
+        public string ToString(string format) => ToString(format, null);
+        public string ToString(string format, IFormatProvider provider)
+        {
+            if (string.IsNullOrEmpty(format)) format = "F2";
+            provider ??= CultureInfo.InvariantCulture;
+            return $"(normal:{normal.ToString(format, provider)}, distance:{distance.ToString(format, provider)})";
+        }
+    }
+}

@@ -1,0 +1,168 @@
+// Plain stand-in for Unity's engine (UnityEngine): value types with real maths.
+using System;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public static class Mathf
+    {
+        public const float PI = MathF.PI;
+        public const float Infinity = float.PositiveInfinity;
+        public const float NegativeInfinity = float.NegativeInfinity;
+        public const float Deg2Rad = MathF.PI / 180f;
+        public const float Rad2Deg = 180f / MathF.PI;
+        public static readonly float Epsilon = float.Epsilon;
+
+        // Frame time for SmoothDamp overloads without a deltaTime: read from UnityEngine.Time when that stub exists.
+        private static PropertyInfo _deltaTime;
+        private static bool _lookedUp;
+        internal static float FrameDeltaTime
+        {
+            get
+            {
+                if (!_lookedUp)
+                {
+                    _deltaTime = typeof(Mathf).Assembly.GetType("UnityEngine.Time")?.GetProperty("deltaTime", BindingFlags.Public | BindingFlags.Static);
+                    _lookedUp = true;
+                }
+                return _deltaTime?.GetValue(null) is float f ? f : 0.02f;
+            }
+        }
+
+        public static float Sin(float f) => MathF.Sin(f);
+        public static float Cos(float f) => MathF.Cos(f);
+        public static float Tan(float f) => MathF.Tan(f);
+        public static float Asin(float f) => MathF.Asin(f);
+        public static float Acos(float f) => MathF.Acos(f);
+        public static float Atan(float f) => MathF.Atan(f);
+        public static float Atan2(float y, float x) => MathF.Atan2(y, x);
+        public static float Sqrt(float f) => MathF.Sqrt(f);
+        public static float Abs(float f) => MathF.Abs(f);
+        public static int Abs(int v) => Math.Abs(v);
+        public static float Pow(float f, float p) => MathF.Pow(f, p);
+        public static float Exp(float p) => MathF.Exp(p);
+        public static float Log(float f) => MathF.Log(f);
+        public static float Log(float f, float p) => MathF.Log(f) / MathF.Log(p);
+        public static float Log10(float f) => MathF.Log10(f);
+        public static float Floor(float f) => MathF.Floor(f);
+        public static float Ceil(float f) => MathF.Ceiling(f);
+        public static float Round(float f) => MathF.Round(f);
+        public static int FloorToInt(float f) => (int)MathF.Floor(f);
+        public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
+        public static int RoundToInt(float f) => (int)MathF.Round(f);
+        public static float Sign(float f) => f >= 0f ? 1f : -1f;
+
+        public static float Min(float a, float b) => a < b ? a : b;
+        public static int Min(int a, int b) => a < b ? a : b;
+        public static float Max(float a, float b) => a > b ? a : b;
+        public static int Max(int a, int b) => a > b ? a : b;
+        public static float Min(params float[] v) { if (v.Length == 0) return 0f; float m = v[0]; foreach (float f in v) if (f < m) m = f; return m; }
+        public static int Min(params int[] v) { if (v.Length == 0) return 0; int m = v[0]; foreach (int f in v) if (f < m) m = f; return m; }
+        public static float Max(params float[] v) { if (v.Length == 0) return 0f; float m = v[0]; foreach (float f in v) if (f > m) m = f; return m; }
+        public static int Max(params int[] v) { if (v.Length == 0) return 0; int m = v[0]; foreach (int f in v) if (f > m) m = f; return m; }
+
+        public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
+        public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
+        public static float Clamp01(float v) => v < 0f ? 0f : v > 1f ? 1f : v;
+
+        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
+        public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0f;
+        public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
+
+        public static float MoveTowards(float current, float target, float maxDelta) =>
+            Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
+
+        public static float MoveTowardsAngle(float current, float target, float maxDelta)
+        {
+            float d = DeltaAngle(current, target);
+            if (-maxDelta < d && d < maxDelta) return target;
+            return MoveTowards(current, current + d, maxDelta);
+        }
+
+        /// <summary>Shortest signed difference between two angles in degrees, in [-180, 180].</summary>
+        public static float DeltaAngle(float current, float target)
+        {
+            float d = Repeat(target - current, 360f);
+            return d > 180f ? d - 360f : d;
+        }
+
+        public static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0f, length);
+        public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - MathF.Abs(t - length); }
+
+        public static float SmoothStep(float from, float to, float t)
+        {
+            t = Clamp01(t);
+            t = t * t * (3f - 2f * t);
+            return from + (to - from) * t;
+        }
+
+        public static bool Approximately(float a, float b) =>
+            MathF.Abs(b - a) < MathF.Max(1e-6f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), Epsilon * 8f);
+
+        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed = Infinity)
+            => SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, FrameDeltaTime);
+
+        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+        {
+            smoothTime = Max(0.0001f, smoothTime);
+            float omega = 2f / smoothTime, k = omega * deltaTime;
+            float decay = 1f / (1f + k + 0.48f * k * k + 0.235f * k * k * k);
+            float maxChange = maxSpeed * smoothTime;
+            float change = Clamp(current - target, -maxChange, maxChange);
+            float goal = current - change;
+            float temp = (currentVelocity + omega * change) * deltaTime;
+            currentVelocity = (currentVelocity - omega * temp) * decay;
+            float result = goal + (change + temp) * decay;
+            if ((target - current > 0f) == (result > target))
+            {
+                result = target;
+                currentVelocity = deltaTime > 0f ? (result - target) / deltaTime : 0f;
+            }
+            return result;
+        }
+
+        public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed = Infinity)
+            => SmoothDamp(current, current + DeltaAngle(current, target), ref currentVelocity, smoothTime, maxSpeed, FrameDeltaTime);
+
+        public static bool IsPowerOfTwo(int v) => v > 0 && (v & (v - 1)) == 0;
+        public static int NextPowerOfTwo(int v) { int p = 1; while (p < v) p <<= 1; return p; }
+        public static int ClosestPowerOfTwo(int v) { int n = NextPowerOfTwo(v); int m = n >> 1; return m > 0 && v - m < n - v ? m : n; }
+        public static float GammaToLinearSpace(float c) => c <= 0.04045f ? c / 12.92f : MathF.Pow((c + 0.055f) / 1.055f, 2.4f);
+        public static float LinearToGammaSpace(float c) => c <= 0.0031308f ? c * 12.92f : 1.055f * MathF.Pow(c, 1f / 2.4f) - 0.055f;
+
+        // 2D gradient noise on a fixed hashed lattice; smooth, continuous, result in [0, 1].
+        private static readonly int[] Perm = BuildPerm();
+        private static int[] BuildPerm()
+        {
+            var p = new int[512];
+            var rng = new System.Random(12345);
+            for (int i = 0; i < 256; i++) p[i] = i;
+            for (int i = 255; i > 0; i--) { int j = rng.Next(i + 1); (p[i], p[j]) = (p[j], p[i]); }
+            for (int i = 0; i < 256; i++) p[i + 256] = p[i];
+            return p;
+        }
+        private static float Grad(int h, float x, float y)
+        {
+            switch (h & 7)
+            {
+                case 0: return x + y; case 1: return -x + y; case 2: return x - y; case 3: return -x - y;
+                case 4: return x; case 5: return -x; case 6: return y; default: return -y;
+            }
+        }
+        private static float Fade(float t) => t * t * t * (t * (t * 6f - 15f) + 10f);
+
+        public static float PerlinNoise(float x, float y)
+        {
+            float fx = MathF.Floor(x), fy = MathF.Floor(y);
+            int xi = (int)((long)fx & 255), yi = (int)((long)fy & 255);
+            float dx = x - fx, dy = y - fy;
+            float u = Fade(dx), v = Fade(dy);
+            int aa = Perm[Perm[xi] + yi], ab = Perm[Perm[xi] + yi + 1], ba = Perm[Perm[xi + 1] + yi], bb = Perm[Perm[xi + 1] + yi + 1];
+            float n0 = LerpUnclamped(Grad(aa, dx, dy), Grad(ba, dx - 1f, dy), u);
+            float n1 = LerpUnclamped(Grad(ab, dx, dy - 1f), Grad(bb, dx - 1f, dy - 1f), u);
+            float n = LerpUnclamped(n0, n1, v); // roughly in [-1, 1]
+            return Clamp01(0.5f + 0.5f * n);
+        }
+    }
+}
