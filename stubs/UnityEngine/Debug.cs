@@ -1,0 +1,32 @@
+// Plain stand-in for Unity's engine (UnityEngine): the log, written to standard output as a player's log would be.
+using System;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        /// <summary>Every line logged, for a test to read; null leaves it off.</summary>
+        public static System.Collections.Generic.List<string> Captured;
+        static readonly object _lock = new object();
+
+        static void Write(string line)
+        {
+            lock (_lock)
+            {
+                Console.WriteLine(line);
+                Captured?.Add(line);
+            }
+        }
+        public static void Log(object message) => Write(message?.ToString() ?? "Null");
+        public static void Log(object message, Object context) => Log(message);
+        public static void LogWarning(object message) => Write("Warning: " + message);
+        public static void LogWarning(object message, Object context) => LogWarning(message);
+        public static void LogError(object message) => Write("Error: " + message);
+        public static void LogError(object message, Object context) => LogError(message);
+        public static void LogException(Exception e) => Write("Exception: " + e);
+        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
+        public static void Assert(bool condition, object message = null) { if (!condition) LogError("Assertion failed: " + message); }
+        public static void DrawLine(Vector3 a, Vector3 b, Color c = default, float duration = 0f) { }
+        public static void DrawRay(Vector3 a, Vector3 d, Color c = default, float duration = 0f) { }
+    }
+}
