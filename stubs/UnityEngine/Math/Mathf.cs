@@ -1,6 +1,5 @@
 // Plain stand-in for Unity's engine (UnityEngine): value types with real maths.
 using System;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -13,21 +12,7 @@ namespace UnityEngine
         public const float Rad2Deg = 180f / MathF.PI;
         public static readonly float Epsilon = float.Epsilon;
 
-        // Frame time for SmoothDamp overloads without a deltaTime: read from UnityEngine.Time when that stub exists.
-        private static PropertyInfo _deltaTime;
-        private static bool _lookedUp;
-        internal static float FrameDeltaTime
-        {
-            get
-            {
-                if (!_lookedUp)
-                {
-                    _deltaTime = typeof(Mathf).Assembly.GetType("UnityEngine.Time")?.GetProperty("deltaTime", BindingFlags.Public | BindingFlags.Static);
-                    _lookedUp = true;
-                }
-                return _deltaTime?.GetValue(null) is float f ? f : 0.02f;
-            }
-        }
+        internal static float FrameDeltaTime => Time.deltaTime;
 
         public static float Sin(float f) => MathF.Sin(f);
         public static float Cos(float f) => MathF.Cos(f);
