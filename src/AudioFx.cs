@@ -1,9 +1,20 @@
-// Combatant and PlayerController call AudioFx from namespace GrandLine without importing
-// GrandLine.Audio, so the import is made once here for every file.
-global using GrandLine.Audio;
+using GrandLine.Audio;
 using UnityEngine;
 
 namespace GrandLine.Audio
+{
+    /// The sounds themselves are missing art: each clip is a silent placeholder, made in code.
+    public static class Placeholders
+    {
+        public const int Rate = 22050;
+
+        /// <summary>A mono clip of the given length with nothing in it.</summary>
+        public static AudioClip Silent(string name, float seconds) =>
+            AudioClip.Create(name, Mathf.Max(1, Mathf.RoundToInt(seconds * Rate)), 1, Rate, false);
+    }
+}
+
+namespace GrandLine
 {
     /// The game's sound cues: which clip each Sfx plays, how loud, and where.
     /// Positional cues play at their point in the world and are skipped when too far
@@ -31,7 +42,6 @@ namespace GrandLine.Audio
             (Sfx.Boom,    1.60f, 1.00f, 0.10f),
         };
 
-        private const int Rate = 22050;
         /// <summary>A positional cue further than this from the ears is not played.</summary>
         private const float HearingRange = 45f;
         /// <summary>The surf under everything, quiet.</summary>
@@ -84,7 +94,7 @@ namespace GrandLine.Audio
             if (Application.isBatchMode) return;
             var s = Source(ref _ambience, "Ambience");
             if (s.isPlaying) return;
-            if (_ambienceClip == null) _ambienceClip = Silent("ambience-sea", AmbienceSeconds);
+            if (_ambienceClip == null) _ambienceClip = Placeholders.Silent("ambience-sea", AmbienceSeconds);
             s.clip = _ambienceClip;
             s.loop = true;
             s.spatialBlend = 0f;
@@ -109,13 +119,9 @@ namespace GrandLine.Audio
         private static AudioClip Clip(int i)
         {
             if (_clips == null) _clips = new AudioClip[Cues.Length];
-            if (_clips[i] == null) _clips[i] = Silent("sfx-" + Cues[i].sfx.ToString().ToLowerInvariant(), Cues[i].seconds);
+            if (_clips[i] == null) _clips[i] = Placeholders.Silent("sfx-" + Cues[i].sfx.ToString().ToLowerInvariant(), Cues[i].seconds);
             return _clips[i];
         }
-
-        /// <summary>A mono clip of the given length with nothing in it: missing art.</summary>
-        private static AudioClip Silent(string name, float seconds) =>
-            AudioClip.Create(name, Mathf.Max(1, Mathf.RoundToInt(seconds * Rate)), 1, Rate, false);
 
         /// <summary>
         /// A flat (2D) source on the audio object kept across scenes, made again if the object

@@ -91,6 +91,20 @@ namespace GrandLine
             Inventory.OnListChanged += OnInventoryChanged;
         }
 
+        // A skill's level rising gets the level-up cue, as Level does.
+        private void OnSkillXpChanged(NetworkListEvent<int> change)
+        {
+            if (change.Type == NetworkListEvent<int>.EventType.Value && Skills.LevelFor(change.Value) > Skills.LevelFor(change.PreviousValue))
+                AudioFx.Play(Sfx.LevelUp, null, 1f);
+        }
+
+        // Something landing in an empty bag slot (a catch, a pickup, a purchase) chinks softly.
+        private void OnInventoryChanged(NetworkListEvent<int> change)
+        {
+            if (change.Type == NetworkListEvent<int>.EventType.Value && change.Value > 0 && change.PreviousValue <= 0)
+                AudioFx.Play(Sfx.Coin, null, 0.3f);
+        }
+
         [Rpc(SendTo.Owner)]
         private void SailedRpc()
         {

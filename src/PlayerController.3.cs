@@ -349,7 +349,7 @@ namespace GrandLine
             // empty bag slot (0) behind.
             Inventory[inventoryIndex] = was > 0 ? was : 0;
             RecalculateGear();
-            LogRpc(need.Slot == EquipSlot.Weapon ? $"You wield the {need.Name}." : $"You put on the {need.Name}.");
+            LogRpc(need.Slot == Slot.Weapon ? $"You wield the {need.Name}." : $"You put on the {need.Name}.");
         }
 
         [Rpc(SendTo.Server)]

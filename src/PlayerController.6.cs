@@ -181,7 +181,7 @@ namespace GrandLine
         /// Written by whichever server path owns the verb, and cleared with
         /// <see cref="Motion.StopMoving"/>. See "Lessons learned" in getting-familiar-with-rs3.md.</summary>
         public NetworkVariable<Activity> CurrentActivity = new NetworkVariable<Activity>(
-            Activity.Idle, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
+            Activity.None, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
 
         // ---- server-only state -----------------------------------------------
 

@@ -2,9 +2,6 @@ using UnityEngine;
 
 namespace GrandLine
 {
-    /// The skill ids — also each skill's slot in Skills.Names.
-    public enum Skill { Fishing, Cooking, Woodcutting, Mining, Firemaking, Smithing, Agility }
-
     /// Which skills there are, what each level takes, and the numbers for the
     /// skills' actions: the trees and rocks, the catches, the cooking recipes.
     /// Game data, here, not in a script per thing.

@@ -23,7 +23,7 @@ namespace Unity.Netcode
         public bool IsOwnedByServer => OwnerClientId == NetworkManager.ServerClientId;
         public bool IsLocalPlayer => IsPlayerObject && IsOwner;
 
-        void Awake() => instantiated = transform.root.gameObject.name.EndsWith("(Clone)", StringComparison.Ordinal);
+        void Awake() => instantiated = transform.root.gameObject.instantiated;
 
         public void Spawn(bool destroyWithScene = false) => SpawnFor(NetworkManager.ServerClientId, false);
         public void SpawnWithOwnership(ulong clientId, bool destroyWithScene = false) => SpawnFor(clientId, false);

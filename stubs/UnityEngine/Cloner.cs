@@ -19,6 +19,7 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             GameObject copy = CopyTree(source, map);
             copy.name = source.name + "(Clone)";
+            copy.instantiated = true;
             foreach (var pair in map)
                 if (pair.Key is Component from && !(from is Transform)) CopyFields(from, pair.Value, map, 0);
 
@@ -81,7 +82,7 @@ namespace UnityEngine
                 {
                     if (f.IsInitOnly || f.IsNotSerialized) continue;
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-                    if (f.FieldType.Namespace != null && f.FieldType.Namespace.StartsWith("Unity.Netcode")) continue;
+                    if (f.FieldType.Namespace != null && f.FieldType.Namespace.StartsWith("Unity.Netcode") && !typeof(Object).IsAssignableFrom(f.FieldType)) continue;
                     yield return f;
                 }
         }

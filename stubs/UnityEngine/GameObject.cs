@@ -13,6 +13,7 @@ namespace UnityEngine
         internal bool activeSelfValue = true;
         internal bool isPrefab;     // kept out of the scene: no lifecycle, no Find
         internal bool suspended;    // being cloned: lifecycle waits for the whole copy
+        internal bool instantiated; // made by Instantiate, not built with the scene
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public Transform transform { get; }
