@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using GrandLine.Host;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -11,9 +15,45 @@ namespace GrandLine.Tests
     [CollectionDefinition("Game", DisableParallelization = true)]
     public class GameCollection { }
 
-    /// <summary>What the tests share: fresh folders and ports.</summary>
+    /// <summary>
+    /// The host's Bootstrap scene, started as the game would be with the given command line, and
+    /// stepped by the test's own clock.
+    /// </summary>
     public static class Scene
     {
+        public static List<string> Log { get; private set; } = new List<string>();
+
+        /// <summary>A fresh scene: the arguments as the process's command line (with a free -port and
+        /// a fresh -saves folder unless given), then the scene built as the host builds it.</summary>
+        public static GameObject Start(params string[] args)
+        {
+            Engine.Reset();
+            var line = new List<string> { "GrandLine" };
+            line.AddRange(args);
+            if (!args.Contains("-port")) line.AddRange(new[] { "-port", FreePort().ToString() });
+            if (!args.Contains("-saves")) line.AddRange(new[] { "-saves", TempDir() });
+            GameArgs.CommandLine = line.ToArray();
+            Log = new List<string>();
+            Debug.Captured = Log;
+            return BootstrapScene.Build();
+        }
+
+        /// <summary>Steps frames of a thirtieth of a second until the clock has moved on by seconds.</summary>
+        public static void Run(float seconds) => Engine.Run(seconds);
+
+        /// <summary>Steps frames until the condition holds, failing after the given game seconds.</summary>
+        public static void RunUntil(Func<bool> done, float seconds = 30f)
+        {
+            float end = Time.time + seconds;
+            while (!done())
+            {
+                if (Time.time > end) throw new TimeoutException("Gave up waiting. Log:\n" + string.Join("\n", Log));
+                Engine.Step(1f / 30f);
+            }
+        }
+
+        public static bool Logged(string text) => Log.Any(l => l.Contains(text));
+
         public static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "grandline-tests", Guid.NewGuid().ToString("N"));
