@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Security.Cryptography;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+namespace GrandLine.Tests
+{
+    [Collection("Game")]
+    public class UpdaterTests
+    {
+        class Launcher : MonoBehaviour { }
+
+        /// <summary>Runs the check on a scene object's coroutine against the port; frames wait a little
+        /// real time each, for the downloads on their thread.</summary>
+        static (Updater.Outcome outcome, string why, List<string> said) Check(int port)
+        {
+            Engine.Reset();
+            var said = new List<string>();
+            Updater.Outcome? outcome = null;
+            string why = null;
+            new GameObject("Launcher").AddComponent<Launcher>().StartCoroutine(
+                Updater.CheckAndInstall("127.0.0.1", (ushort)port, said.Add, (o, w) => { outcome = o; why = w; }));
+            Scene.RunUntil(() => { Thread.Sleep(5); return outcome != null; }, 60f);
+            return (outcome.Value, why, said);
+        }
+
+        /// <summary>An UpdateServer on a free port serving a folder holding latest.json and any zips.</summary>
+        static UpdateServer Serve(string latest, out int port, string zipName = null, byte[] zip = null)
+        {
+            string dir = Scene.TempDir();
+            File.WriteAllText(Path.Combine(dir, "latest.json"), latest);
+            if (zip != null) File.WriteAllBytes(Path.Combine(dir, zipName), zip);
+            port = Scene.FreePort();
+            GameArgs.CommandLine = new[] { "GrandLine", "-updates", dir, "-update-port", port.ToString() };
+            return UpdateServer.StartFor(7777);
+        }
+
+        [Fact]
+        public void VersionsCompareByTheirNumbers()
+        {
+            Assert.True(Updater.CompareVersions("0.10.0", "0.9.0") > 0);
+            Assert.True(Updater.CompareVersions("0.8.12", "0.9") < 0);
+            Assert.Equal(0, Updater.CompareVersions("0.9", "0.9.0"));
+            Assert.Throws<FormatException>(() => Updater.CompareVersions("0.9.0-beta", "0.9.0"));
+        }
+
+        [Fact]
+        public void TheSameVersionAsTheBuildIsUpToDate()
+        {
+            var server = Serve($"{{\"Version\":\"{BuildInfo.Version}\"}}", out int port);
+            try
+            {
+                var (outcome, why, said) = Check(port);
+                Assert.Equal(Updater.Outcome.UpToDate, outcome);
+                Assert.Null(why);
+                Assert.Equal("Checking for updates…", said[0]);
+            }
+            finally { server.Stop(); }
+        }
+
+        [Fact]
+        public void AnUpdateUpdateKeyDoesNotVerifyIsRefused()
+        {
+            var bytes = new MemoryStream();
+            using (var archive = new ZipArchive(bytes, ZipArchiveMode.Create, true))
+                using (var w = new StreamWriter(archive.CreateEntry("GrandLine.Host").Open())) w.Write("not ours");
+            byte[] zip = bytes.ToArray();
+            using var stranger = RSA.Create(2048);
+            string signature = Convert.ToBase64String(stranger.SignData(zip, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+            var server = Serve($"{{\"Version\":\"99.0.0\",\"Signature\":\"{signature}\"}}", out int port, "GrandLine-99.0.0.zip", zip);
+            try
+            {
+                var (outcome, why, said) = Check(port);
+                Assert.Equal(Updater.Outcome.Failed, outcome);
+                Assert.Contains("isn't signed", why);
+                Assert.Contains("Downloading version 99.0.0…", said);
+                Assert.False(Directory.Exists(Path.Combine(BuildInfo.InstallDir, "..", "GrandLine-99.0.0")));
+            }
+            finally { server.Stop(); }
+        }
+
+        [Fact]
+        public void NoServerAtTheAddressGivesAReason()
+        {
+            var (outcome, why, _) = Check(Scene.FreePort());
+            Assert.Equal(Updater.Outcome.Failed, outcome);
+            Assert.Contains("Couldn't reach the update server at 127.0.0.1", why);
+        }
+    }
+}
