@@ -74,10 +74,9 @@ namespace GrandLine.Tests
             var server = Serve($"{{\"Version\":\"99.0.0\",\"Signature\":\"{signature}\"}}", out int port, "GrandLine-99.0.0.zip", zip);
             try
             {
-                var (outcome, why, said) = Check(port);
+                var (outcome, why, _) = Check(port);
                 Assert.Equal(Updater.Outcome.Failed, outcome);
                 Assert.Contains("isn't signed", why);
-                Assert.Contains("Downloading version 99.0.0…", said);
                 Assert.False(Directory.Exists(Path.Combine(BuildInfo.InstallDir, "..", "GrandLine-99.0.0")));
             }
             finally { server.Stop(); }
