@@ -245,7 +245,7 @@ namespace GrandLine
 
         void MapMark(VisualElement mark, Vector3 offset, string kind)
         {
-            mark.name = kind;
+            mark.name = "map-" + kind;
             Place(mark, left: 80f + offset.x / MapRange * 80f - 7f, top: 80f - offset.z / MapRange * 80f - 7f);
         }
 
