@@ -1,41 +1,34 @@
-using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace GrandLine
 {
-    /// <summary>Sells its stock to pirates and buys what they bring.</summary>
+    /// <summary>Sells its stock to pirates and buys what they bring. Buying costs an item's
+    /// full Value (BuyRpc); the shop pays back only BuyPrice for anything sold to it (SellRpc).</summary>
     public class ShopNpc : Interactable
     {
-        public override void Interact(PlayerController player) => throw new NotImplementedException("The world and the people in it: WorldBuilder, MobSpawner's placements, ShopNpc, BankerNpc, ShipNpc, RecruitNpc, BountyBoard");
-        public bool Sells(int itemId) => throw new NotImplementedException("The world and the people in it: WorldBuilder, MobSpawner's placements, ShopNpc, BankerNpc, ShipNpc, RecruitNpc, BountyBoard");
-        public int BuyPrice(ItemDef item) => throw new NotImplementedException("The world and the people in it: WorldBuilder, MobSpawner's placements, ShopNpc, BankerNpc, ShipNpc, RecruitNpc, BountyBoard");
+        [Tooltip("Item ids for sale: the rum, and the tools the work asks for (\"Shops sell them\").")]
+        public List<int> Stock = new() { 2, 56, 57, 70, 72 };
+
+        public override string Verb => "Trade";
+
+        public override void Interact(PlayerController player)
+        {
+            player.Notify($"{DisplayName}: \"Have a look. Everything's fairly priced.\"");
+            player.OpenShop(this);
+        }
+
+        public bool Sells(int itemId) => Stock.Contains(itemId);
+
+        /// <summary>What the shop pays for an item: two fifths of its Value, never nothing.</summary>
+        public int BuyPrice(ItemDef item) => Mathf.Max(1, item.Value * 2 / 5);
     }
 
-    /// <summary>Keeps a pirate's things safe.</summary>
+    /// <summary>Keeps a pirate's things safe: the Deposit/Withdraw RPCs check the counter's reach.</summary>
     public class BankerNpc : Interactable
     {
-        public override void Interact(PlayerController player) => throw new NotImplementedException("The world and the people in it: WorldBuilder, MobSpawner's placements, ShopNpc, BankerNpc, ShipNpc, RecruitNpc, BountyBoard");
-    }
+        public override string Verb => "Bank";
 
-    /// <summary>The crew's own ship.</summary>
-    public class ShipNpc : Harbour
-    {
-        public string OwnerFlag = "merry";
-        protected override string GreetingFor(PlayerController player) => throw new NotImplementedException("The world and the people in it: WorldBuilder, MobSpawner's placements, ShopNpc, BankerNpc, ShipNpc, RecruitNpc, BountyBoard");
-        public override int FareTo(PlayerController player, IslandDef destination) => throw new NotImplementedException("The world and the people in it: WorldBuilder, MobSpawner's placements, ShopNpc, BankerNpc, ShipNpc, RecruitNpc, BountyBoard");
-        public override string Farewell(IslandDef destination) => throw new NotImplementedException("The world and the people in it: WorldBuilder, MobSpawner's placements, ShopNpc, BankerNpc, ShipNpc, RecruitNpc, BountyBoard");
-    }
-
-    /// <summary>Someone who joins the crew when asked.</summary>
-    public class RecruitNpc : Interactable
-    {
-        public string CrewId = "";
-        public override void Interact(PlayerController player) => throw new NotImplementedException("The world and the people in it: WorldBuilder, MobSpawner's placements, ShopNpc, BankerNpc, ShipNpc, RecruitNpc, BountyBoard");
-    }
-
-    /// <summary>Posts this island's contract and pays a finished one.</summary>
-    public class BountyBoard : Interactable
-    {
-        public override void Interact(PlayerController player) => throw new NotImplementedException("The world and the people in it: WorldBuilder, MobSpawner's placements, ShopNpc, BankerNpc, ShipNpc, RecruitNpc, BountyBoard");
+        public override void Interact(PlayerController player) => player.OpenBank(this);
     }
 }

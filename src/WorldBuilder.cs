@@ -19,6 +19,8 @@ namespace GrandLine
         /// <summary>Islands whose style has a village of Village.Plots.</summary>
         static readonly HashSet<string> Settlements = new HashSet<string> { "outpost", "town", "city", "peak" };
 
+        public static bool HasVillage(IslandDef island) => Settlements.Contains(island.Style);
+
         private Transform _root;
         private Material _plain;
 
@@ -45,7 +47,7 @@ namespace GrandLine
                 Vector3 dockCentre = (shore + island.Dock) / 2f + Vector3.down * 0.2f;
                 float dockLength = Vector3.Distance(shore, island.Dock) + 8f;
                 Ground(at, dockCentre, new Vector3(6f, 0.4f, dockLength), new Color(0.45f, 0.33f, 0.2f));
-                if (Settlements.Contains(island.Style)) BuildVillage(at, island);
+                if (HasVillage(island)) BuildVillage(at, island);
             }
             Debug.Log($"[GrandLine] World built: {Islands.All.Length} islands");
         }

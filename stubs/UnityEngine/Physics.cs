@@ -75,13 +75,19 @@ namespace UnityEngine
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
 
-        /// <summary>The enabled camera tagged MainCamera.</summary>
+        // Every camera made, so finding the main one doesn't walk the whole scene each call.
+        static readonly List<Camera> _cameras = new List<Camera>();
+        static Camera() { Engine.Resetting += () => _cameras.Clear(); }
+        public Camera() => _cameras.Add(this);
+
+        /// <summary>The enabled camera tagged MainCamera, in a live object.</summary>
         public static Camera main
         {
             get
             {
-                foreach (var c in Object.FindObjectsByType<Camera>(FindObjectsSortMode.None))
-                    if (c.enabled && c.CompareTag("MainCamera")) return c;
+                _cameras.RemoveAll(c => c.destroyed);
+                foreach (var c in _cameras)
+                    if (c.isActiveAndEnabled && c.CompareTag("MainCamera")) return c;
                 return null;
             }
         }
