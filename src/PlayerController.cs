@@ -451,6 +451,7 @@ namespace GrandLine
                 {
                     foreach (var f in saved.Flags) _flags.Add(f);
                     foreach (var q in saved.QuestsDone) _questsDone.Add(q);
+                    SyncQuest(false); // before the progress, which a quest change resets
                     QuestProgress.Value = saved.QuestProgress;
                     // Crew come back with the pirate, unless they have since left.
                     foreach (var crew in saved.Crew)
