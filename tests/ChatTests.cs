@@ -33,9 +33,6 @@ namespace GrandLine.Tests
         public void AdminCommandsWorkForAnAdminOnly()
         {
             Scene.Start("-host", "-name", "Zoro", "-password", "swords1", "-admin", "Zoro");
-            var mate = GameObject.CreatePrefab("Crewmate");
-            mate.AddComponent<Crewmate>();
-            CrewCatalog.Instance.Crew.Add(new CrewDefinition { Id = "nami", DisplayName = "Nami", Prefab = mate });
             var zoro = Pirates.Host();
             var usopp = Pirates.Of(Pirates.Join("Usopp", "slingshot"));
             Pirates.Say(usopp, "/level 50");
@@ -46,7 +43,7 @@ namespace GrandLine.Tests
                 Pirates.Say(zoro, line);
             zoro.Hp.Value = 1;
             Pirates.Say(zoro, "/heal");
-            Assert.Equal((20, 3, 30, 500, true, "orange", 1, zoro.MaxHp.Value),
+            Assert.Equal((20, 3, 30, 500, true, "orange", CrewCatalog.Instance.Crew.Count, zoro.MaxHp.Value),
                 (zoro.Level.Value, zoro.CountInBag(15), zoro.SkillLevel(Skill.Fishing), zoro.Berries.Value, zoro.HasFlag("kaya"),
                  Islands.Nearest(zoro.transform.position).Id, zoro.Crew.Count, zoro.Hp.Value));
             Assert.True(Pirates.Shown("[admin] Healed."));

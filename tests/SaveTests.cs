@@ -31,9 +31,6 @@ namespace GrandLine.Tests
             File.WriteAllText(Path.Combine(saves, "luffy.json"), JsonUtility.ToJson(saved));
 
             Scene.Start("-host", "-name", "Luffy", "-password", "rubber1", "-saves", saves);
-            var mate = GameObject.CreatePrefab("Crewmate");
-            mate.AddComponent<Crewmate>();
-            CrewCatalog.Instance.Crew.Add(new CrewDefinition { Id = "zoro", DisplayName = "Zoro", Prefab = mate });
             var luffy = Pirates.Host();
             Assert.True(Scene.Logged("Password set for Luffy"));
             Assert.Equal((321, 3, 11, 1, 3), (luffy.Berries.Value, luffy.QuestProgress.Value, luffy.Equipment[3], luffy.Crew.Count, luffy.Hold.Count + luffy.BankIds.Count));
