@@ -24,7 +24,7 @@ namespace GrandLine
         public float AggroRange = 4f;
         /// <summary>It gives up a chase this far from home and walks back.</summary>
         public float Leash = 20f;
-        public float RespawnSeconds = 20f;
+        public float RespawnSeconds = 30f;
         public float AttackSeconds = 2.4f;
         [SerializeField] private GameObject ring;
 
@@ -123,11 +123,18 @@ namespace GrandLine
         {
             Combatant best = null;
             float bestSq = AggroRange * AggroRange;
-            foreach (var c in FindObjectsByType<Combatant>(FindObjectsSortMode.None))
+            void Consider(Combatant c)
             {
-                if (c is Mob || !c.IsAlive) continue;
+                if (c == null || !c.IsAlive) return;
                 float sq = (c.transform.position - transform.position).sqrMagnitude;
                 if (sq < bestSq) { bestSq = sq; best = c; }
+            }
+            foreach (var client in NetworkManager.ConnectedClientsList)
+            {
+                var player = client.PlayerObject != null ? client.PlayerObject.GetComponent<PlayerController>() : null;
+                if (player == null) continue;
+                Consider(player);
+                foreach (var mate in player.Crew) Consider(mate);
             }
             return best;
         }

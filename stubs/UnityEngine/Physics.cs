@@ -76,13 +76,16 @@ namespace UnityEngine
         public int pixelHeight => Screen.height;
 
         /// <summary>The enabled camera tagged MainCamera.</summary>
+        static Camera _main;
+        /// <summary>Kept once found, as Unity keeps it, while it stays the enabled main camera.</summary>
         public static Camera main
         {
             get
             {
+                if (_main != null && _main.enabled && _main.gameObject.activeInHierarchy && _main.CompareTag("MainCamera")) return _main;
                 foreach (var c in Object.FindObjectsByType<Camera>(FindObjectsSortMode.None))
-                    if (c.enabled && c.CompareTag("MainCamera")) return c;
-                return null;
+                    if (c.enabled && c.CompareTag("MainCamera")) return _main = c;
+                return _main = null;
             }
         }
 
