@@ -75,9 +75,8 @@ namespace UnityEngine
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
 
-        /// <summary>The enabled camera tagged MainCamera.</summary>
         static Camera _main;
-        /// <summary>Kept once found, as Unity keeps it, while it stays the enabled main camera.</summary>
+        /// <summary>The enabled camera tagged MainCamera, kept once found (as Unity keeps it) while it stays so.</summary>
         public static Camera main
         {
             get
