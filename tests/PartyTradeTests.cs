@@ -45,6 +45,29 @@ namespace GrandLine.Tests
         }
 
         [Fact]
+        public void AKillPaysEveryPartyMemberWithinRangeOfTheMobInFull()
+        {
+            var (zoro, nami, usopp) = ThreeAboard();
+            Pirates.Say(zoro, "/invite Nami");
+            Pirates.Say(nami, "/join Zoro");
+            Pirates.Say(zoro, "/invite Usopp");
+            Pirates.Say(usopp, "/join Zoro");
+            Mob marine = null;
+            foreach (var m in Object.FindObjectsByType<Mob>(FindObjectsSortMode.None))
+                if (m.DisplayName == "Marine" && m.IsAlive) { marine = m; break; }
+            nami.transform.position = marine.transform.position + new Vector3(2f, 0f, 0f);
+            usopp.transform.position = marine.transform.position + new Vector3(PartyManager.ShareRange + 5f, 0f, 0f);
+            int xp = marine.XpReward;
+
+            marine.TakeDamage(10000, zoro, bypass: true);
+
+            Assert.Equal(xp, zoro.Xp.Value);
+            Assert.Equal((xp, zoro.Berries.Value), (nami.Xp.Value, nami.Berries.Value));
+            Assert.True(nami.Berries.Value >= marine.Berries);
+            Assert.Equal((0, 0), (usopp.Xp.Value, usopp.Berries.Value));
+        }
+
+        [Fact]
         public void BothAcceptingSwapsTheOffers()
         {
             var (zoro, nami, _) = ThreeAboard();

@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.UIElements;
 using Xunit;
 
 namespace GrandLine.Tests
@@ -48,18 +49,38 @@ namespace GrandLine.Tests
             Assert.Throws<FormatException>(() => Updater.CompareVersions("0.9.0-beta", "0.9.0"));
         }
 
+        /// <summary>The client started as a player's -check-updates login: the menu's line once LoginRoutine has an answer.</summary>
+        static string LogInThrough(int port, Func<bool> done)
+        {
+            Scene.Start("-client", "127.0.0.1", "-port", port.ToString(), "-check-updates", "-name", "Nami", "-password", "oranges1");
+            Scene.RunUntil(() => { Thread.Sleep(5); return done(); }, 60f);
+            return MenuLine();
+        }
+
+        static string MenuLine() =>
+            HudController.Instance.GetComponent<UIDocument>().rootVisualElement.Q<Label>(className: "message").text;
+
         [Fact]
-        public void TheSameVersionAsTheBuildIsUpToDate()
+        public void TheSameVersionAsTheBuildGoesOnToConnect()
         {
             var server = Serve($"{{\"Version\":\"{BuildInfo.Version}\"}}", out int port);
             try
             {
-                var (outcome, why, said) = Check(port);
-                Assert.Equal(Updater.Outcome.UpToDate, outcome);
-                Assert.Null(why);
-                Assert.Equal("Checking for updates…", said[0]);
+                LogInThrough(port, () => Scene.Logged($"Connecting to 127.0.0.1 (127.0.0.1):{port} as Nami"));
+                Assert.False(Scene.Logged("[Updater] Not updated"));
             }
             finally { server.Stop(); }
+        }
+
+        [Fact]
+        public void TheMenuSaysWhatAnUpdateCameTo()
+        {
+            Scene.Start("-updated", "1.2.3");
+            Scene.Run(0.1f);
+            Assert.Equal("Updated to version 1.2.3. Log in to set sail.", MenuLine());
+            Scene.Start("-update-failed", "/tmp/update.log");
+            Scene.Run(0.1f);
+            Assert.Equal("The update couldn't be installed (details in /tmp/update.log).", MenuLine());
         }
 
         [Fact]
@@ -74,9 +95,8 @@ namespace GrandLine.Tests
             var server = Serve($"{{\"Version\":\"99.0.0\",\"Signature\":\"{signature}\"}}", out int port, "GrandLine-99.0.0.zip", zip);
             try
             {
-                var (outcome, why, _) = Check(port);
-                Assert.Equal(Updater.Outcome.Failed, outcome);
-                Assert.Contains("isn't signed", why);
+                string line = LogInThrough(port, () => Scene.Logged("[Updater] Not updated"));
+                Assert.Contains("isn't signed", line);
                 Assert.False(Directory.Exists(Path.Combine(BuildInfo.InstallDir, "..", "GrandLine-99.0.0")));
             }
             finally { server.Stop(); }
