@@ -7,8 +7,7 @@ using Xunit;
 
 namespace GrandLine.Tests
 {
-    /// <summary>The HUD's screens on a host, driven as a player's clicks would (needs the server start
-    /// to spawn the world: MobSpawner.SpawnPlaces and SpawnMobs).</summary>
+    /// <summary>The HUD's screens, driven through the host's scene as a player's clicks would.</summary>
     [Collection("Game")]
     public class HudHostTests
     {
@@ -35,6 +34,18 @@ namespace GrandLine.Tests
             go.transform.position = Me.transform.position + Vector3.right * 1.5f;
             go.GetComponent<NetworkObject>().Spawn();
             return thing;
+        }
+
+        [Fact]
+        public void TheMenuShowsOnAPlainStartAndWantsANameAndPasswordBeforeLoggingIn()
+        {
+            Scene.Start();
+            Scene.Run(0.5f);
+            Assert.True(UIInput.CanClick(Named("login")));
+            Assert.False(UIInput.CanClick(Named("game")));
+            ((TextField)Named("password")).value = "";
+            Named("login-button").Click();
+            Assert.Equal("Enter your name and password.", ((Label)Named("login").Q(className: "message")).text);
         }
 
         [Fact]
