@@ -209,13 +209,8 @@ namespace UnityEngine.UIElements
                 case TextField f: sb.Append(Label(f.label)).Append(" = ").Append(Q(f.Shown)); if (f.isReadOnly) sb.Append(" (read-only)"); break;
                 case Toggle t: sb.Append(Label(t.label)).Append(Label(t.text)).Append(t.value ? " = [x]" : " = [ ]"); break;
                 case Slider sl: sb.Append(Label(sl.label)).Append($" = {Num(sl.value)} ({Num(sl.lowValue)}..{Num(sl.highValue)})"); break;
-                case SliderInt si: sb.Append(Label(si.label)).Append($" = {si.value} ({si.lowValue}..{si.highValue})"); break;
-                case DropdownField dd: sb.Append(Label(dd.label)).Append(" = ").Append(Q(dd.value)); break;
-                case AbstractProgressBar pb: sb.Append(Label(pb.title)).Append($" = {Num(pb.value)} ({Num(pb.lowValue)}..{Num(pb.highValue)})"); break;
-                case Foldout fo: sb.Append(Label(fo.text)).Append(fo.value ? " (open)" : " (closed)"); break;
                 case TextElement te: if (te.text.Length > 0) sb.Append(' ').Append(Q(te.text)); break;
                 case Image im: if (im.image != null) sb.Append(" image:").Append(Tex(im.image)); break;
-                case ScrollView sv: var o = sv.scrollOffset; if (o != Vector2.zero) sb.Append($" scrolled:{Num(o.x)},{Num(o.y)}"); break;
             }
             var bg = e.inline._backgroundImage;
             if (bg.IsSet && bg.value.texture != null) sb.Append(" bg:").Append(Tex(bg.value.texture));

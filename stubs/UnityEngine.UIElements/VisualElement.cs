@@ -204,7 +204,7 @@ namespace UnityEngine.UIElements
 
         // --- tree --------------------------------------------------------------------------------
         public Hierarchy hierarchy => new Hierarchy(this);
-        /// <summary>Where Add puts children: the element itself, or an inner part (a ScrollView's content).</summary>
+        /// <summary>Where Add puts children: the element itself, or an inner part of a control.</summary>
         public virtual VisualElement contentContainer => this;
         public VisualElement parent => _logicalParent ?? _parent;
         public IPanel panel => PanelOf;

@@ -96,43 +96,4 @@ namespace UnityEngine
             $"Origin: {origin.ToString(format, provider)}, Dir: {direction.ToString(format, provider)}";
     }
 
-    /// <summary>Plane of points p with Dot(normal, p) + distance == 0.</summary>
-    [Serializable]
-    public struct Plane : IFormattable
-    {
-        public Vector3 normal;
-        public float distance;
-
-        public Plane(Vector3 inNormal, Vector3 inPoint) { normal = inNormal.normalized; distance = -Vector3.Dot(normal, inPoint); }
-        public Plane(Vector3 inNormal, float d) { normal = inNormal.normalized; distance = d; }
-        public Plane(Vector3 a, Vector3 b, Vector3 c) { normal = Vector3.Cross(b - a, c - a).normalized; distance = -Vector3.Dot(normal, a); }
-
-        [JsonIgnore] public Plane flipped => new Plane { normal = -normal, distance = -distance };
-        public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint) => this = new Plane(inNormal, inPoint);
-        public void Set3Points(Vector3 a, Vector3 b, Vector3 c) => this = new Plane(a, b, c);
-        public void Flip() { normal = -normal; distance = -distance; }
-        public void Translate(Vector3 t) { distance -= Vector3.Dot(normal, t); }
-        public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(normal, p) + distance;
-        public bool GetSide(Vector3 p) => GetDistanceToPoint(p) > 0f;
-        public bool SameSide(Vector3 a, Vector3 b) => GetSide(a) == GetSide(b);
-        public Vector3 ClosestPointOnPlane(Vector3 p) => p - normal * GetDistanceToPoint(p);
-
-        /// <summary>True when the ray hits the front or back in front of its origin; enter is the distance along it.</summary>
-        public bool Raycast(Ray ray, out float enter)
-        {
-            float vd = Vector3.Dot(ray.direction, normal), nd = -Vector3.Dot(ray.origin, normal) - distance;
-            if (MathF.Abs(vd) < 1e-12f) { enter = 0f; return false; }
-            enter = nd / vd;
-            return enter > 0f;
-        }
-
-        public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
-        public string ToString(string format, IFormatProvider provider)
-        {
-            if (string.IsNullOrEmpty(format)) format = "F2";
-            provider ??= CultureInfo.InvariantCulture;
-            return $"(normal:{normal.ToString(format, provider)}, distance:{distance.ToString(format, provider)})";
-        }
-    }
 }
