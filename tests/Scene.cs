@@ -47,12 +47,12 @@ namespace GrandLine.Tests
             float end = Time.time + seconds;
             while (!done())
             {
-                if (Time.time > end) throw new TimeoutException("Gave up waiting. Log:\n" + string.Join("\n", Log));
+                if (Time.time > end) lock (Log) throw new TimeoutException("Gave up waiting. Log:\n" + string.Join("\n", Log));
                 Engine.Step(1f / 30f);
             }
         }
 
-        public static bool Logged(string text) => Log.Any(l => l.Contains(text));
+        public static bool Logged(string text) { lock (Log) return Log.Any(l => l.Contains(text)); }
 
         public static string TempDir()
         {

@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        /// <summary>Every line logged, for a test to read; null leaves it off.</summary>
+        /// <summary>Every line logged, for a test to read (locked on itself while written); null leaves it off.</summary>
         public static System.Collections.Generic.List<string> Captured;
         static readonly object _lock = new object();
 
@@ -14,7 +14,8 @@ namespace UnityEngine
             lock (_lock)
             {
                 Console.WriteLine(line);
-                Captured?.Add(line);
+                var captured = Captured;
+                if (captured != null) lock (captured) captured.Add(line);
             }
         }
         public static void Log(object message) => Write(message?.ToString() ?? "Null");
