@@ -67,11 +67,7 @@ namespace GrandLine.Tests
         static NetworkManager Net => NetworkManager.Singleton;
 
         /// <summary>The host's own pirate, once its login is through.</summary>
-        public static PlayerController Host()
-        {
-            Scene.RunUntil(() => PlayerController.Local != null, 600f);
-            return PlayerController.Local;
-        }
+        public static PlayerController Host() => Scene.LocalPirate();
 
         /// <summary>Logs in as a client would (an empty password sends none) and waits for the answer.</summary>
         public static ulong Join(string name, string password, bool create = true, string version = BuildInfo.Version)

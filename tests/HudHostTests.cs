@@ -20,7 +20,7 @@ namespace GrandLine.Tests
         static void Host(string give, params string[] more)
         {
             Scene.Start(new[] { "-host", "-name", "Zoro", "-password", "swords1", "-admin", "Zoro" }.Concat(more).ToArray());
-            Scene.RunUntil(() => Me != null, 20f);
+            Scene.LocalPirate();
             if (give != null) { Me.Say("/give " + give); Scene.Run(1f); }
         }
 

@@ -20,10 +20,7 @@ namespace GrandLine.Tests
             zoro.Position = at ?? Islands.ShellsTown.Camp + new Vector3(0f, 0f, -8f);
             new CharacterStore().Save(zoro);
             Scene.Start(new[] { "-host", "-name", "Zoro", "-password", "swords1", "-saves", saves }.Concat(args).ToArray());
-            // The password is hashed on a worker thread in real time: the clock keeps close to it, so
-            // the pirate is in the world before the command line's hooks run.
-            Scene.RunUntil(() => { System.Threading.Thread.Sleep(10); return PlayerController.Local != null && PlayerController.Local.MaxHp.Value > 0; });
-            return PlayerController.Local;
+            return Scene.LocalPirate();
         }
 
         static T Named<T>(string name) where T : Combatant =>

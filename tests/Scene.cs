@@ -52,6 +52,20 @@ namespace GrandLine.Tests
             }
         }
 
+        /// <summary>Steps frames that take no game time until the host's own pirate is in the world:
+        /// its password is hashed on a worker thread in real time, so the hooks' clock waits for it.</summary>
+        public static PlayerController LocalPirate()
+        {
+            var end = DateTime.UtcNow.AddMinutes(1);
+            while (PlayerController.Local == null || PlayerController.Local.MaxHp.Value == 0)
+            {
+                if (DateTime.UtcNow > end) lock (Log) throw new TimeoutException("No pirate in the world. Log:\n" + string.Join("\n", Log));
+                Engine.Step(0f);
+                System.Threading.Thread.Sleep(1);
+            }
+            return PlayerController.Local;
+        }
+
         public static bool Logged(string text) { lock (Log) return Log.Any(l => l.Contains(text)); }
 
         public static string TempDir()

@@ -22,8 +22,7 @@ namespace GrandLine.Tests
             File.WriteAllText(Path.Combine(dir, "zoro.json"), JsonUtility.ToJson(me));
             PlayerController.PendingSail = -1;   // a refused sail leaves its choice behind
             Scene.Start(new[] { "-host", "-name", "Zoro", "-password", "swords1", "-saves", dir }.Concat(hooks).ToArray());
-            Scene.RunUntil(() => PlayerController.Local != null, 10f);
-            return PlayerController.Local;
+            return Scene.LocalPirate();
         }
 
         static Vector3 Counter(Village.Kind kind) => Village.Counter(Shells, Village.Find(kind));
