@@ -12,8 +12,6 @@ namespace Unity.Collections
         string _value;
         public FixedString32Bytes(string source) { _value = FixedStrings.Check(source, UTF8MaxLengthInBytes); }
         public int Length => Encoding.UTF8.GetByteCount(_value ?? "");
-        public int Capacity => UTF8MaxLengthInBytes;
-        public bool IsEmpty => string.IsNullOrEmpty(_value);
         public override string ToString() => _value ?? "";
         public static implicit operator FixedString32Bytes(string s) => new FixedString32Bytes(s);
         public bool Equals(FixedString32Bytes other) => ToString() == other.ToString();
@@ -31,8 +29,6 @@ namespace Unity.Collections
         string _value;
         public FixedString128Bytes(string source) { _value = FixedStrings.Check(source, UTF8MaxLengthInBytes); }
         public int Length => Encoding.UTF8.GetByteCount(_value ?? "");
-        public int Capacity => UTF8MaxLengthInBytes;
-        public bool IsEmpty => string.IsNullOrEmpty(_value);
         public override string ToString() => _value ?? "";
         public static implicit operator FixedString128Bytes(string s) => new FixedString128Bytes(s);
         public bool Equals(FixedString128Bytes other) => ToString() == other.ToString();

@@ -16,7 +16,6 @@ namespace Unity.Netcode
     {
         public double Time;
         public NetworkTime(double time) { Time = time; }
-        public float TimeAsFloat => (float)Time;
     }
 
     public class NetworkConfig
@@ -58,7 +57,6 @@ namespace Unity.Netcode
         {
             public bool Approved;
             public bool CreatePlayerObject;
-            public uint? PlayerPrefabHash;
             public Vector3? Position;
             public Quaternion? Rotation;
             public string Reason;
@@ -83,12 +81,10 @@ namespace Unity.Netcode
         public ulong LocalClientId { get; private set; }
         public string DisconnectReason { get; private set; } = "";
         public NetworkTime ServerTime => new NetworkTime(UnityEngine.Time.timeAsDouble);
-        public NetworkTime LocalTime => new NetworkTime(UnityEngine.Time.timeAsDouble);
         public NetworkSpawnManager SpawnManager { get; } = new NetworkSpawnManager();
         public readonly Dictionary<ulong, NetworkClient> ConnectedClients = new Dictionary<ulong, NetworkClient>();
         public readonly Dictionary<ulong, PendingClient> PendingClients = new Dictionary<ulong, PendingClient>();
         public IReadOnlyList<NetworkClient> ConnectedClientsList => new List<NetworkClient>(ConnectedClients.Values);
-        public IReadOnlyList<ulong> ConnectedClientsIds => new List<ulong>(ConnectedClients.Keys);
         /// <summary>Stand-in only: the reason each refused client was given, by client id (server side).</summary>
         public readonly Dictionary<ulong, string> RefusedClients = new Dictionary<ulong, string>();
 

@@ -87,15 +87,6 @@ namespace Unity.Netcode
         // Destroying a spawned object despawns it first, as on a Unity server.
         void OnDestroy() { if (IsSpawned) Despawn(false); }
 
-        public void ChangeOwnership(ulong newOwnerClientId)
-        {
-            var m = NetworkManager;
-            if (!IsSpawned || m == null) return;
-            if (m.ConnectedClients.TryGetValue(OwnerClientId, out var old)) old.OwnedObjects.Remove(this);
-            OwnerClientId = newOwnerClientId;
-            if (m.ConnectedClients.TryGetValue(newOwnerClientId, out var now)) now.OwnedObjects.Add(this);
-        }
-
         /// <summary>Visibility is kept per client; a client sees every spawned object until hidden from it.</summary>
         public bool IsNetworkVisibleTo(ulong clientId) => IsSpawned && !_hiddenFrom.Contains(clientId);
         public void NetworkShow(ulong clientId) { if (IsSpawned) _hiddenFrom.Remove(clientId); }

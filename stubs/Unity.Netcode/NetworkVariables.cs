@@ -14,8 +14,6 @@ namespace Unity.Netcode
     {
         public delegate void OnValueChangedDelegate(T previousValue, T newValue);
         public OnValueChangedDelegate OnValueChanged;
-        public NetworkVariableReadPermission ReadPerm { get; }
-        public NetworkVariableWritePermission WritePerm { get; }
         T _value;
 
         public NetworkVariable(T value = default,
@@ -23,8 +21,6 @@ namespace Unity.Netcode
             NetworkVariableWritePermission writePerm = NetworkVariableWritePermission.Server)
         {
             _value = value;
-            ReadPerm = readPerm;
-            WritePerm = writePerm;
         }
 
         public T Value
@@ -54,8 +50,6 @@ namespace Unity.Netcode
     {
         public delegate void OnListChangedDelegate(NetworkListEvent<T> changeEvent);
         public event OnListChangedDelegate OnListChanged;
-        public NetworkVariableReadPermission ReadPerm { get; }
-        public NetworkVariableWritePermission WritePerm { get; }
         readonly List<T> _items = new List<T>();
 
         public NetworkList() : this(null) { }
@@ -64,8 +58,6 @@ namespace Unity.Netcode
             NetworkVariableWritePermission writePerm = NetworkVariableWritePermission.Server)
         {
             if (values != null) _items.AddRange(values);
-            ReadPerm = readPerm;
-            WritePerm = writePerm;
         }
 
         void Raise(NetworkListEvent<T>.EventType type, int index, T value, T previous = default)
@@ -114,7 +106,6 @@ namespace Unity.Netcode
     public class RpcAttribute : Attribute
     {
         public SendTo SendTo { get; }
-        public bool RequireOwnership { get; set; }
         public RpcAttribute(SendTo target) { SendTo = target; }
     }
 }

@@ -40,38 +40,24 @@ namespace UnityEngine.AI
             return hit.hit;
         }
 
-        public static void RemoveAllNavMeshData() => Walkable.Clear();
     }
 
     public class NavMeshAgent : Behaviour, ITicked
     {
         [SerializeField] float _speed = 3.5f;
-        [SerializeField] float _angularSpeed = 120f;
-        [SerializeField] float _acceleration = 8f;
-        [SerializeField] float _stoppingDistance;
         [SerializeField] float _radius = 0.5f;
         [SerializeField] float _height = 2f;
-        [SerializeField] float _baseOffset;
-        [SerializeField] bool _updateRotation = true;
-        [SerializeField] bool _autoBraking = true;
         Vector3 _destination;
 
         public float speed { get => _speed; set => _speed = value; }
-        public float angularSpeed { get => _angularSpeed; set => _angularSpeed = value; }
-        public float acceleration { get => _acceleration; set => _acceleration = value; }
-        public float stoppingDistance { get => _stoppingDistance; set => _stoppingDistance = value; }
         public float radius { get => _radius; set => _radius = value; }
         public float height { get => _height; set => _height = value; }
-        public float baseOffset { get => _baseOffset; set => _baseOffset = value; }
-        public bool updateRotation { get => _updateRotation; set => _updateRotation = value; }
-        public bool autoBraking { get => _autoBraking; set => _autoBraking = value; }
         public bool isStopped { get; set; }
         public bool hasPath { get; private set; }
         public bool pathPending => false;
         public NavMeshPathStatus pathStatus => hasPath ? NavMeshPathStatus.PathComplete : NavMeshPathStatus.PathInvalid;
         public Vector3 velocity { get; set; }
         public Vector3 destination { get => _destination; set => SetDestination(value); }
-        public Vector3 nextPosition => transform.position;
         public float remainingDistance => hasPath ? Flat(_destination - transform.position).magnitude : 0f;
         public bool isOnNavMesh => enabled && gameObject.activeInHierarchy && NavMesh.SamplePosition(transform.position, out _, _height, NavMesh.AllAreas);
 
@@ -106,18 +92,13 @@ namespace UnityEngine.AI
             Vector3 pos = transform.position;
             Vector3 to = _destination - pos;
             float left = Flat(to).magnitude;
-            if (left <= Mathf.Max(_stoppingDistance, 0.01f))
-            {
-                velocity = Vector3.zero;
-                if (_autoBraking || _stoppingDistance <= 0f) hasPath = false;
-                return;
-            }
+            if (left <= 0.01f) { velocity = Vector3.zero; hasPath = false; return; }
             float step = Mathf.Min(_speed * dt, left);
             Vector3 next = pos + to * (step / left);
             if (NavMesh.SamplePosition(next, out var ground, _height, NavMesh.AllAreas)) next.y = ground.position.y;
             velocity = (next - pos) / dt;
             transform.position = next;
-            if (_updateRotation && Flat(to).sqrMagnitude > 1e-6f) transform.rotation = Quaternion.LookRotation(Flat(to));
+            if (Flat(to).sqrMagnitude > 1e-6f) transform.rotation = Quaternion.LookRotation(Flat(to));
         }
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine.InputSystem
     {
         public bool isPressed { get; internal set; }
         public bool wasPressedThisFrame { get; internal set; }
-        public bool wasReleasedThisFrame { get; internal set; }
     }
 
     public class Vector2Control

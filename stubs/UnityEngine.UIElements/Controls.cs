@@ -1,5 +1,5 @@
 // Plain stand-in for Unity's UI Toolkit (UnityEngine.UIElements): the controls (text, buttons,
-// fields, toggles, sliders, scroll views, images, progress bars, foldouts, dropdowns) and manipulators.
+// fields, toggles, sliders, images) and manipulators.
 // A control's own inner parts are built-in: queries find them, the screenshot leaves them out.
 using System;
 using System.Collections.Generic;
@@ -21,12 +21,6 @@ namespace UnityEngine.UIElements
             h.RegisterCallback(callback);
             return true;
         }
-        public static bool UnregisterValueChangedCallback<T>(this INotifyValueChanged<T> control, EventCallback<ChangeEvent<T>> callback)
-        {
-            if (control is not CallbackEventHandler h) return false;
-            h.UnregisterCallback(callback);
-            return true;
-        }
     }
 
     static class Notify
@@ -40,17 +34,12 @@ namespace UnityEngine.UIElements
         internal static T Part<T>(T e, string name) where T : VisualElement { e.builtIn = true; e.name = name; return e; }
     }
 
-    public enum MeasureMode { Undefined, Exactly, AtMost }
-
     public class TextElement : BindableElement, INotifyValueChanged<string>
     {
         static readonly Regex Tags = new Regex("<[^>]*>", RegexOptions.Compiled);
         string _text = "";
         public virtual string text { get => _text; set { value ??= ""; if (_text == value) return; _text = value; LayoutVersion++; } }
         public bool enableRichText { get; set; } = true;
-        public bool parseEscapeSequences { get; set; }
-        public bool displayTooltipWhenElided { get; set; } = true;
-        public bool isElided => false;
         public string value
         {
             get => text;
@@ -60,8 +49,6 @@ namespace UnityEngine.UIElements
         /// <summary>The text as it reads on screen (rich-text tags left out).</summary>
         internal string Visible => enableRichText && _text.IndexOf('<') >= 0 ? Tags.Replace(_text, "") : _text;
         internal override Vector2 MeasureOwn(float width) => Layout.MeasureText(this, Visible, width);
-        public Vector2 MeasureTextSize(string textToMeasure, float width, MeasureMode widthMode, float height, MeasureMode heightMode)
-            => Layout.MeasureText(this, textToMeasure, widthMode == MeasureMode.Undefined ? float.NaN : width);
     }
 
     public class Label : TextElement
@@ -108,17 +95,11 @@ namespace UnityEngine.UIElements
     public static class VisualElementExtensions
     {
         public static void AddManipulator(this VisualElement ele, IManipulator manipulator) { if (manipulator != null) manipulator.target = ele; }
-        public static void RemoveManipulator(this VisualElement ele, IManipulator manipulator) { if (manipulator != null && manipulator.target == ele) manipulator.target = null; }
         /// <summary>Absolute, with every edge at 0: fills the parent.</summary>
         public static void StretchToParentSize(this VisualElement e)
         {
             e.style.position = Position.Absolute;
             e.style.left = 0; e.style.top = 0; e.style.right = 0; e.style.bottom = 0;
-        }
-        public static void StretchToParentWidth(this VisualElement e)
-        {
-            e.style.position = Position.Absolute;
-            e.style.left = 0; e.style.right = 0;
         }
     }
 
@@ -202,15 +183,7 @@ namespace UnityEngine.UIElements
         public int maxLength { get => _maxLength; set { _maxLength = value; SetValueWithoutNotify(this.value); } }
         public bool isReadOnly { get; set; }
         public bool multiline { get; set; }
-        public bool isDelayed { get; set; }
-        public bool selectAllOnFocus { get; set; } = true;
-        public bool selectAllOnMouseUp { get; set; } = true;
-        public int cursorIndex { get; set; }
-        public int selectIndex { get; set; }
         public string text { get => value; set => this.value = value; }
-        public void SelectAll() { }
-        public void SelectNone() { }
-        public void SelectRange(int cursorIndex, int selectionIndex) { }
         public override void SetValueWithoutNotify(string newValue)
         {
             newValue ??= "";
@@ -232,7 +205,6 @@ namespace UnityEngine.UIElements
                 if (_maxLength < 0 || now.Length < _maxLength) next = now + e.character;
             }
             if (next == now) return;
-            using (var ie = InputEvent.GetPooled(now, next)) { ie.target = this; SendEvent(ie); }
             value = next;
         }
     }
@@ -289,7 +261,6 @@ namespace UnityEngine.UIElements
         public TValueType highValue { get => _high; set { _high = value; SetValueWithoutNotify(this.value); } }
         public float pageSize { get; set; }
         public SliderDirection direction { get; set; }
-        public bool showInputField { get; set; }
         public bool inverted { get; set; }
         public override void SetValueWithoutNotify(TValueType newValue)
         {
@@ -319,10 +290,6 @@ namespace UnityEngine.UIElements
     {
         Texture _image;
         public Texture image { get => _image; set { if (_image == value) return; _image = value; LayoutVersion++; } }
-        public ScaleMode scaleMode { get; set; } = ScaleMode.ScaleToFit;
-        public Color tintColor { get; set; } = Color.white;
-        public Rect uv { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public Rect sourceRect { get; set; }
         internal override Vector2 MeasureOwn(float width) => _image != null ? new Vector2(_image.width, _image.height) : Vector2.zero;
     }
 

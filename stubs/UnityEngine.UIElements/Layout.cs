@@ -26,16 +26,11 @@ namespace UnityEngine.UIElements
         static Edges Margin(InlineStyle s, float basis) => new Edges { l = L(s._marginLeft, basis), t = L(s._marginTop, basis), r = L(s._marginRight, basis), b = L(s._marginBottom, basis) };
         static Edges Inner(InlineStyle s, float basis) => new Edges
         {
-            l = L(s._paddingLeft, basis) + F(s._borderLeftWidth), t = L(s._paddingTop, basis) + F(s._borderTopWidth),
-            r = L(s._paddingRight, basis) + F(s._borderRightWidth), b = L(s._paddingBottom, basis) + F(s._borderBottomWidth),
+            l = L(s._paddingLeft, basis), t = L(s._paddingTop, basis), r = L(s._paddingRight, basis), b = L(s._paddingBottom, basis),
         };
-        static float Clamp(float v, StyleLength min, StyleLength max, float basis)
-        {
-            v = Mathf.Min(v, L(max, basis, float.PositiveInfinity));
-            return Mathf.Max(0f, Mathf.Max(v, L(min, basis, 0f)));
-        }
-        static float W(VisualElement e, float v, float basis) => Clamp(v, e.inline._minWidth, e.inline._maxWidth, basis);
-        static float H(VisualElement e, float v, float basis) => Clamp(v, e.inline._minHeight, e.inline._maxHeight, basis);
+        static float Clamp(float v, StyleLength min, float basis) => Mathf.Max(0f, Mathf.Max(v, L(min, basis, 0f)));
+        static float W(VisualElement e, float v, float basis) => Clamp(v, e.inline._minWidth, basis);
+        static float H(VisualElement e, float v, float basis) => Clamp(v, e.inline._minHeight, basis);
 
         internal static void Run(VisualElement root, Rect screen) => Place(root, screen, screen.position);
 
@@ -56,20 +51,19 @@ namespace UnityEngine.UIElements
             return new Rect(r.x + inner.l, r.y + inner.t, Mathf.Max(0f, r.width - inner.H), Mathf.Max(0f, r.height - inner.V));
         }
 
-        /// <summary>A relative element's nudge from left/top/right/bottom and translate.</summary>
+        /// <summary>A relative element's nudge from left/top/right/bottom.</summary>
         internal static Vector2 Offset(VisualElement e)
         {
             var s = e.inline; var cb = ContentBox(e._parent);
-            var tr = Translate(s, e._world.width, e._world.height);
-            return new Vector2((s._left.IsSet ? L(s._left, cb.width) : -L(s._right, cb.width)) + tr.x,
-                (s._top.IsSet ? L(s._top, cb.height) : -L(s._bottom, cb.height)) + tr.y);
+            return new Vector2(s._left.IsSet ? L(s._left, cb.width) : -L(s._right, cb.width),
+                s._top.IsSet ? L(s._top, cb.height) : -L(s._bottom, cb.height));
         }
 
         /// <summary>After an offset change: an absolute element is placed again in its parent; a relative one moves by the change.</summary>
         internal static void Shift(VisualElement e, Vector2 before)
         {
             var parent = e._parent;
-            if (Absolute(e)) { PlaceAbsolute(e, ContentBox(parent), parent.ChildOffset, parent._world.position); return; }
+            if (Absolute(e)) { PlaceAbsolute(e, ContentBox(parent), parent._world.position); return; }
             var d = Offset(e) - before;
             if (d == Vector2.zero) return;
             e._layout.position += d;
@@ -84,15 +78,14 @@ namespace UnityEngine.UIElements
             var s = e.inline;
             var inner = Inner(s, r.width);
             var content = new Rect(r.x + inner.l, r.y + inner.t, Mathf.Max(0f, r.width - inner.H), Mathf.Max(0f, r.height - inner.V));
-            Vector2 off = e.ChildOffset;
             var flow = new List<VisualElement>();
             foreach (var c in e._children)
             {
                 if (None(c)) Hide(c, content.position, r.position);
-                else if (Absolute(c)) PlaceAbsolute(c, content, off, r.position);
+                else if (Absolute(c)) PlaceAbsolute(c, content, r.position);
                 else flow.Add(c);
             }
-            if (flow.Count > 0) PlaceFlow(e, flow, content, off, r.position);
+            if (flow.Count > 0) PlaceFlow(e, flow, content, r.position);
         }
 
         static void Hide(VisualElement e, Vector2 at, Vector2 parentOrigin)
@@ -102,10 +95,7 @@ namespace UnityEngine.UIElements
             if (e._children != null) foreach (var c in e._children) Hide(c, at, at);
         }
 
-        static Vector2 Translate(InlineStyle s, float w, float h) =>
-            s._translate.IsSet ? new Vector2(L(s._translate.value.x, w), L(s._translate.value.y, h)) : Vector2.zero;
-
-        static void PlaceAbsolute(VisualElement c, Rect box, Vector2 off, Vector2 origin)
+        static void PlaceAbsolute(VisualElement c, Rect box, Vector2 origin)
         {
             var s = c.inline;
             var m = Margin(s, box.width);
@@ -118,11 +108,10 @@ namespace UnityEngine.UIElements
             h = H(c, h, box.height);
             float x = !float.IsNaN(l) ? box.x + l + m.l : !float.IsNaN(r) ? box.xMax - r - m.r - w : box.x + m.l;
             float y = !float.IsNaN(t) ? box.y + t + m.t : !float.IsNaN(b) ? box.yMax - b - m.b - h : box.y + m.t;
-            var tr = Translate(s, w, h);
-            Place(c, new Rect(x + tr.x + off.x, y + tr.y + off.y, w, h), origin);
+            Place(c, new Rect(x, y, w, h), origin);
         }
 
-        static void PlaceFlow(VisualElement e, List<VisualElement> items, Rect cb, Vector2 off, Vector2 origin)
+        static void PlaceFlow(VisualElement e, List<VisualElement> items, Rect cb, Vector2 origin)
         {
             var s = e.inline;
             var dir = s._flexDirection.Or(FlexDirection.Column);
@@ -139,10 +128,9 @@ namespace UnityEngine.UIElements
                 var a = cs._alignSelf.Or(Align.Auto);
                 align[i] = a == Align.Auto ? alignItems : a;
                 float w = L(cs._width, cb.width, float.NaN), h = L(cs._height, cb.height, float.NaN);
-                float basis = L(cs._flexBasis, mainAvail, float.NaN);
                 if (row)
                 {
-                    if (float.IsNaN(w)) w = float.IsNaN(basis) ? Measure(c, cb.width - m.H, cb.height).x : basis;
+                    if (float.IsNaN(w)) w = Measure(c, cb.width - m.H, cb.height).x;
                     w = W(c, w, cb.width);
                     stretch[i] = float.IsNaN(h) && align[i] == Align.Stretch;
                     if (float.IsNaN(h)) h = stretch[i] && !wrap ? crossAvail - m.V : Measure(c, w, cb.height).y;
@@ -154,7 +142,7 @@ namespace UnityEngine.UIElements
                     stretch[i] = float.IsNaN(w) && align[i] == Align.Stretch;
                     if (float.IsNaN(w)) w = stretch[i] && !wrap ? crossAvail - m.H : Measure(c, cb.width - m.H, cb.height).x;
                     w = W(c, w, cb.width);
-                    if (float.IsNaN(h)) h = float.IsNaN(basis) ? Measure(c, w, cb.height).y : basis;
+                    if (float.IsNaN(h)) h = Measure(c, w, cb.height).y;
                     h = H(c, h, cb.height);
                     main[i] = h; cross[i] = w;
                 }
@@ -172,21 +160,11 @@ namespace UnityEngine.UIElements
                     if (wrap && end > start && used + outer > mainAvail) break;
                     used += outer; end++;
                 }
-                float free = mainAvail - used, grow = 0f, shrink = 0f;
-                for (int i = start; i < end; i++)
-                {
-                    grow += F(items[i].inline._flexGrow);
-                    if (items[i].inline._flexShrink.IsSet) shrink += items[i].inline._flexShrink.value * main[i];
-                }
+                float free = mainAvail - used, grow = 0f;
+                for (int i = start; i < end; i++) grow += F(items[i].inline._flexGrow);
                 if (free > 0f && grow > 0f)
                 {
                     for (int i = start; i < end; i++) main[i] += free * F(items[i].inline._flexGrow) / grow;
-                    free = 0f;
-                }
-                else if (free < 0f && shrink > 0f)
-                {
-                    for (int i = start; i < end; i++)
-                        if (items[i].inline._flexShrink.IsSet) main[i] = Mathf.Max(0f, main[i] + free * items[i].inline._flexShrink.value * main[i] / shrink);
                     free = 0f;
                 }
                 float lineCross = wrap ? 0f : crossAvail;
@@ -219,8 +197,7 @@ namespace UnityEngine.UIElements
                     // A relative element is nudged by its left/top (or right/bottom).
                     x += cs._left.IsSet ? L(cs._left, cb.width) : -L(cs._right, cb.width);
                     y += cs._top.IsSet ? L(cs._top, cb.height) : -L(cs._bottom, cb.height);
-                    var tr = Translate(cs, w, h);
-                    Place(c, new Rect(x + tr.x + off.x, y + tr.y + off.y, w, h), origin);
+                    Place(c, new Rect(x, y, w, h), origin);
                     pos = mainAt + main[i] + after + gap;
                 }
                 crossPos += lineCross;
@@ -289,20 +266,16 @@ namespace UnityEngine.UIElements
         }
 
         /// <summary>The topmost shown element with pickingMode Position under the point; overflow Hidden clips.</summary>
-        internal static VisualElement Pick(VisualElement e, Vector2 p, List<VisualElement> all = null)
+        internal static VisualElement Pick(VisualElement e, Vector2 p)
         {
             if (None(e) || (e.inline._visibility.IsSet && e.inline._visibility.value == Visibility.Hidden)) return null;
             bool inside = e._world.Contains(p);
             if (!inside && e.inline._overflow.Or(Overflow.Visible) == Overflow.Hidden) return null;
             VisualElement found = null;
             if (e._children != null)
-                for (int i = e._children.Count - 1; i >= 0 && (found == null || all != null); i--)
-                    found ??= Pick(e._children[i], p, all);
-            if (inside && e.pickingMode == PickingMode.Position)
-            {
-                all?.Add(e);
-                found ??= e;
-            }
+                for (int i = e._children.Count - 1; i >= 0 && found == null; i--)
+                    found = Pick(e._children[i], p);
+            if (inside && e.pickingMode == PickingMode.Position) found ??= e;
             return found;
         }
     }

@@ -1,4 +1,4 @@
-// Plain stand-in for Unity's UI Toolkit (UnityEngine.UIElements): panels, UIDocument and its assets,
+// Plain stand-in for Unity's UI Toolkit (UnityEngine.UIElements): panels, UIDocument,
 // the world/screen to panel conversions, the player's clicks and keys (there are no devices), and the
 // text form of the screen that ScreenCapture writes.
 using System;
@@ -9,28 +9,20 @@ using System.Text;
 
 namespace UnityEngine.UIElements
 {
-    public enum ContextType { Player, Editor }
-
     public interface IPanel
     {
         VisualElement visualTree { get; }
         FocusController focusController { get; }
-        ContextType contextType { get; }
-        float scaledPixelsPerPoint { get; }
         /// <summary>The topmost shown element with pickingMode Position at the point (panel coordinates, y down), or null.</summary>
         VisualElement Pick(Vector2 point);
-        VisualElement PickAll(Vector2 point, List<VisualElement> picked);
     }
 
     /// <summary>A panel the size of the screen; its root is laid out again whenever something has changed.</summary>
     public sealed class Panel : IPanel
     {
         int _laidOut = -1;
-        internal VisualElement hovered;
         public VisualElement visualTree { get; }
         public FocusController focusController { get; } = new FocusController();
-        public ContextType contextType => ContextType.Player;
-        public float scaledPixelsPerPoint => 1f;
         public Panel() : this(null) { }
         public Panel(VisualElement root)
         {
@@ -46,93 +38,19 @@ namespace UnityEngine.UIElements
             Layout.Run(visualTree, new Rect(0f, 0f, Screen.width, Screen.height));
         }
         public VisualElement Pick(Vector2 point) { EnsureLayout(); return Layout.Pick(visualTree, point); }
-        public VisualElement PickAll(Vector2 point, List<VisualElement> picked)
-        {
-            EnsureLayout();
-            picked?.Clear();
-            return Layout.Pick(visualTree, point, picked ?? new List<VisualElement>());
-        }
 
-        /// <summary>The panel's frame (UIDocument.Update calls it): lay out, send GeometryChangedEvent, run scheduled items.</summary>
-        public void Tick()
-        {
-            EnsureLayout();
-            var all = VisualElement.Tree(visualTree).ToList();
-            foreach (var e in all)
-            {
-                if (e._layout == e._lastGeometry || !e.Listens(typeof(GeometryChangedEvent))) continue;
-                var old = e._lastGeometry;
-                e._lastGeometry = e._layout;
-                using var evt = GeometryChangedEvent.GetPooled(old, e._layout);
-                e.SendEvent(evt);
-            }
-            long now = ScheduledItem.Now;
-            foreach (var e in all)
-            {
-                if (e._scheduled == null || e._scheduled.Count == 0) continue;
-                foreach (var item in e._scheduled.ToArray())
-                    if (e.PanelOf == this && !item.Tick(now)) e._scheduled.Remove(item);
-            }
-        }
-    }
-
-    public class StyleSheet : Object { }
-    public class ThemeStyleSheet : StyleSheet { }
-    public enum PanelScaleMode { ConstantPixelSize, ConstantPhysicalSize, ScaleWithScreenSize }
-    public enum PanelScreenMatchMode { MatchWidthOrHeight, Shrink, Expand }
-
-    /// <summary>The panel's settings; they hold values only (the panel is always the screen's size).</summary>
-    public class PanelSettings : Object
-    {
-        public ThemeStyleSheet themeStyleSheet;
-        public PanelScaleMode scaleMode = PanelScaleMode.ConstantPixelSize;
-        public float scale = 1f;
-        public Vector2Int referenceResolution = new Vector2Int(1200, 800);
-        public PanelScreenMatchMode screenMatchMode = PanelScreenMatchMode.MatchWidthOrHeight;
-        public float match;
-        public float sortingOrder;
-        public int targetDisplay;
-        public bool clearColor;
-        public Color colorClearValue = Color.clear;
-    }
-
-    /// <summary>A UI layout asset. Here it may carry code that builds its elements into a target.</summary>
-    public class VisualTreeAsset : Object
-    {
-        readonly Action<VisualElement> _build;
-        public VisualTreeAsset() { }
-        public VisualTreeAsset(Action<VisualElement> build) { _build = build; }
-        public TemplateContainer Instantiate() { var t = new TemplateContainer(name); _build?.Invoke(t); return t; }
-        public TemplateContainer CloneTree() => Instantiate();
-        public void CloneTree(VisualElement target) { if (target != null) _build?.Invoke(target); }
+        /// <summary>The panel's frame (UIDocument.Update calls it): lay out.</summary>
+        public void Tick() => EnsureLayout();
     }
 
     /// <summary>One panel per document; its root (rootVisualElement) is the panel root, the screen's size, from Awake on.</summary>
     public class UIDocument : MonoBehaviour
     {
-        [SerializeField] PanelSettings m_PanelSettings;
-        [SerializeField] VisualTreeAsset sourceAsset;
         [SerializeField] float m_SortingOrder;
         Panel _panel;
 
-        public PanelSettings panelSettings { get => m_PanelSettings; set => m_PanelSettings = value; }
         public float sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
-        public UIDocument parentUI => null;
-        public IPanel runtimePanel => Root().panel;
         public VisualElement rootVisualElement => Root();
-        /// <summary>Setting another asset rebuilds the root's content from it.</summary>
-        public VisualTreeAsset visualTreeAsset
-        {
-            get => sourceAsset;
-            set
-            {
-                if (ReferenceEquals(sourceAsset, value)) return;
-                sourceAsset = value;
-                if (_panel == null) return;
-                _panel.visualTree.Clear();
-                sourceAsset?.CloneTree(_panel.visualTree);
-            }
-        }
 
         VisualElement Root()
         {
@@ -140,7 +58,6 @@ namespace UnityEngine.UIElements
             {
                 var root = new TemplateContainer { name = (gameObject != null ? gameObject.name : "UIDocument") + "-container", pickingMode = PickingMode.Ignore };
                 _panel = new Panel(root);
-                sourceAsset?.CloneTree(root);
             }
             return _panel.visualTree;
         }
@@ -238,18 +155,11 @@ namespace UnityEngine.UIElements
             var p = camera.WorldToScreenPoint(worldPosition);
             return ScreenToPanel(panel, new Vector2(p.x, Screen.height - p.y));
         }
-        public static Rect CameraTransformWorldToPanelRect(IPanel panel, Vector3 worldPosition, Vector2 worldSize, Camera camera)
-        {
-            var a = CameraTransformWorldToPanel(panel, worldPosition, camera);
-            var b = CameraTransformWorldToPanel(panel, worldPosition + new Vector3(worldSize.x, worldSize.y, 0f), camera);
-            return Rect.MinMaxRect(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y));
-        }
     }
 
     /// <summary>
     /// Not in Unity: what the player's mouse and keyboard would do, since the stand-in has no devices.
-    /// Click focuses, then sends PointerDown, MouseDown, PointerUp, MouseUp (ContextClick for the right
-    /// button) and ClickEvent, all at the element's centre.
+    /// Click focuses, then sends PointerDown and ClickEvent at the element's centre.
     /// </summary>
     public static class UIInput
     {
@@ -274,56 +184,21 @@ namespace UnityEngine.UIElements
 
         static void Press(VisualElement target, Vector2 at, int button)
         {
-            Hover(target.panel, at);
             VisualElement f = target;
             while (f != null && !f.canGrabFocus) f = f.hierarchy.parent;
             if (f != null) f.Focus(); else target.focusController?.SetFocus(null);
             Send(target, PointerDownEvent.GetPooled(at, button));
-            Send(target, MouseDownEvent.GetPooled(at, button));
-            Send(target, PointerUpEvent.GetPooled(at, button));
-            Send(target, MouseUpEvent.GetPooled(at, button));
-            if (button == 1) Send(target, ContextClickEvent.GetPooled(at, button));
             Send(target, ClickEvent.GetPooled(at, button));
         }
 
         static void Send(VisualElement target, EventBase e) { using (e) target.SendEvent(e); }
 
-        /// <summary>Moves the pointer to the point: PointerMove/MouseMove to what is under it, Enter/Leave as it changes.</summary>
-        public static VisualElement Hover(IPanel panel, Vector2 position)
-        {
-            if (panel is not Panel p) return null;
-            var hit = p.Pick(position);
-            var old = p.hovered;
-            if (old != hit)
-            {
-                var now = Chain(hit);
-                foreach (var e in Chain(old))
-                    if (!now.Contains(e)) { Send(e, PointerLeaveEvent.GetPooled(position, -1)); Send(e, MouseLeaveEvent.GetPooled(position, -1)); }
-                var before = Chain(old);
-                for (int i = now.Count - 1; i >= 0; i--)
-                    if (!before.Contains(now[i])) { Send(now[i], PointerEnterEvent.GetPooled(position, -1)); Send(now[i], MouseEnterEvent.GetPooled(position, -1)); }
-                p.hovered = hit;
-            }
-            if (hit != null) { Send(hit, PointerMoveEvent.GetPooled(position, -1)); Send(hit, MouseMoveEvent.GetPooled(position, -1)); }
-            return hit;
-        }
-
-        static List<VisualElement> Chain(VisualElement e)
-        {
-            var list = new List<VisualElement>();
-            for (; e != null; e = e.hierarchy.parent) list.Add(e);
-            return list;
-        }
-
-        /// <summary>A key press (KeyDown then KeyUp) sent to the element; Return/KeypadEnter also submit, Escape cancels.</summary>
-        public static void PressKey(this VisualElement target, KeyCode key, char character = '\0', EventModifiers modifiers = EventModifiers.None)
+        /// <summary>A key press (KeyDown) sent to the element.</summary>
+        public static void PressKey(this VisualElement target, KeyCode key, char character = '\0')
         {
             if (target == null) return;
             if (character == '\0') character = CharFor(key);
-            Send(target, KeyDownEvent.GetPooled(character, key, modifiers));
-            Send(target, KeyUpEvent.GetPooled(character, key, modifiers));
-            if (key is KeyCode.Return or KeyCode.KeypadEnter) Send(target, NavigationSubmitEvent.GetPooled());
-            if (key == KeyCode.Escape) Send(target, NavigationCancelEvent.GetPooled());
+            Send(target, KeyDownEvent.GetPooled(character, key));
         }
 
         /// <summary>A key press sent to the panel's focused element (else its root).</summary>
@@ -336,13 +211,6 @@ namespace UnityEngine.UIElements
             if (target == null || text == null) return;
             target.Focus();
             foreach (char c in text) PressKey(target, KeyFor(c), c);
-        }
-
-        /// <summary>A mouse wheel turn over the element's centre (positive scrolls down).</summary>
-        public static void Scroll(this VisualElement target, float deltaY)
-        {
-            if (!CanClick(target)) return;
-            Send(target, WheelEvent.GetPooled(new Vector3(0f, deltaY, 0f), target.worldBound.center));
         }
 
         static char CharFor(KeyCode k) => k switch

@@ -1,5 +1,5 @@
 // Plain stand-in for Unity's UI Toolkit (UnityEngine.UIElements): the element tree, its callbacks,
-// focus, classes, queries and scheduled work.
+// focus, classes and queries.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,8 +15,6 @@ namespace UnityEngine.UIElements
     {
         void SendEvent(EventBase e);
         void HandleEvent(EventBase evt);
-        bool HasTrickleDownHandlers();
-        bool HasBubbleUpHandlers();
     }
 
     /// <summary>Keeps callbacks by event type; SendEvent trickles down from the root, reaches the target, then bubbles up.</summary>
@@ -37,8 +35,6 @@ namespace UnityEngine.UIElements
 
         public void RegisterCallback<TEvent>(EventCallback<TEvent> callback, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown) where TEvent : EventBase<TEvent>, new()
             => Add(typeof(TEvent), callback, useTrickleDown, false, e => callback((TEvent)e));
-        public void RegisterCallbackOnce<TEvent>(EventCallback<TEvent> callback, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown) where TEvent : EventBase<TEvent>, new()
-            => Add(typeof(TEvent), callback, useTrickleDown, true, e => callback((TEvent)e));
         public void RegisterCallback<TEvent, TUserArgsType>(EventCallback<TEvent, TUserArgsType> callback, TUserArgsType userArgs, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown) where TEvent : EventBase<TEvent>, new()
             => Add(typeof(TEvent), callback, useTrickleDown, false, e => callback((TEvent)e, userArgs));
         public void UnregisterCallback<TEvent>(EventCallback<TEvent> callback, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown) where TEvent : EventBase<TEvent>, new()
@@ -46,9 +42,6 @@ namespace UnityEngine.UIElements
         public void UnregisterCallback<TEvent, TUserArgsType>(EventCallback<TEvent, TUserArgsType> callback, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown) where TEvent : EventBase<TEvent>, new()
             => Remove(typeof(TEvent), callback, useTrickleDown);
 
-        public bool HasTrickleDownHandlers() => _regs != null && _regs.Exists(r => r.trickle);
-        public bool HasBubbleUpHandlers() => _regs != null && _regs.Exists(r => !r.trickle);
-        internal bool Listens(Type type) => _regs != null && _regs.Exists(r => r.type == type);
         internal virtual CallbackEventHandler ParentHandler => null;
         internal virtual bool Receives(EventBase e) => true;
 
@@ -63,14 +56,13 @@ namespace UnityEngine.UIElements
             for (int pass = atTarget ? 0 : 1; pass < 2; pass++)
                 foreach (var r in _regs.ToArray())
                 {
-                    if (evt.isImmediatePropagationStopped) return;
                     if (r.type != type || (atTarget ? r.trickle != (pass == 0) : r.trickle != trickle)) continue;
                     if (r.once) _regs.Remove(r);
                     r.run(evt);
                 }
         }
 
-        /// <summary>What the target itself does with the event after every callback, unless one called PreventDefault.</summary>
+        /// <summary>What the target itself does with the event after every callback.</summary>
         protected virtual void ExecuteDefaultAction(EventBase evt) { }
 
         public virtual void SendEvent(EventBase e)
@@ -79,14 +71,12 @@ namespace UnityEngine.UIElements
             e.target ??= this;
             var path = new List<CallbackEventHandler>();
             for (var p = ParentHandler; p != null; p = p.ParentHandler) path.Add(p);
-            if (e.tricklesDown)
-                for (int i = path.Count - 1; i >= 0 && !e.isPropagationStopped; i--) Phase(path[i], e, PropagationPhase.TrickleDown);
-            if (!e.isPropagationStopped) Phase(this, e, PropagationPhase.AtTarget);
-            if (e.bubbles)
-                for (int i = 0; i < path.Count && !e.isPropagationStopped; i++) Phase(path[i], e, PropagationPhase.BubbleUp);
+            for (int i = path.Count - 1; i >= 0; i--) Phase(path[i], e, PropagationPhase.TrickleDown);
+            Phase(this, e, PropagationPhase.AtTarget);
+            for (int i = 0; i < path.Count; i++) Phase(path[i], e, PropagationPhase.BubbleUp);
             e.currentTarget = null;
             e.propagationPhase = PropagationPhase.None;
-            if (!e.isDefaultPrevented && e.target == this && Receives(e)) ExecuteDefaultAction(e);
+            if (e.target == this && Receives(e)) ExecuteDefaultAction(e);
         }
 
         static void Phase(CallbackEventHandler h, EventBase e, PropagationPhase phase)
@@ -100,8 +90,6 @@ namespace UnityEngine.UIElements
     public abstract class Focusable : CallbackEventHandler
     {
         public virtual bool focusable { get; set; }
-        public int tabIndex { get; set; }
-        public bool delegatesFocus { get; set; }
         public virtual bool canGrabFocus => focusable && this is VisualElement v && v.enabledInHierarchy && v.visible && v.panel != null;
         public abstract FocusController focusController { get; }
         public virtual void Focus() { if (canGrabFocus) focusController?.SetFocus(this as VisualElement); }
@@ -111,22 +99,7 @@ namespace UnityEngine.UIElements
     public sealed class FocusController
     {
         public Focusable focusedElement { get; private set; }
-        internal void SetFocus(VisualElement next)
-        {
-            var prev = focusedElement as VisualElement;
-            if (prev == next) return;
-            if (prev != null)
-            {
-                using (var e = FocusOutEvent.GetPooled(prev, next)) prev.SendEvent(e);
-                using (var e = BlurEvent.GetPooled(prev, next)) prev.SendEvent(e);
-            }
-            focusedElement = next;
-            if (next != null)
-            {
-                using (var e = FocusInEvent.GetPooled(next, prev)) next.SendEvent(e);
-                using (var e = FocusEvent.GetPooled(next, prev)) next.SendEvent(e);
-            }
-        }
+        internal void SetFocus(VisualElement next) => focusedElement = next;
     }
 
     /// <summary>The physical children (the ones a control builds inside itself included).</summary>
@@ -137,7 +110,6 @@ namespace UnityEngine.UIElements
         public VisualElement parent => _owner._parent;
         public int childCount => _owner._children?.Count ?? 0;
         public VisualElement this[int index] => _owner._children[index];
-        public VisualElement ElementAt(int index) => this[index];
         public int IndexOf(VisualElement child) => _owner._children?.IndexOf(child) ?? -1;
         public IEnumerable<VisualElement> Children() => _owner._children?.ToArray() ?? Array.Empty<VisualElement>();
         public void Add(VisualElement child) => Insert(childCount, child);
@@ -152,17 +124,6 @@ namespace UnityEngine.UIElements
         public void Sort(Comparison<VisualElement> comp) { _owner._children?.Sort(comp); VisualElement.LayoutVersion++; }
     }
 
-    public class VisualElementStyleSheetSet
-    {
-        readonly List<StyleSheet> _sheets = new List<StyleSheet>();
-        public int count => _sheets.Count;
-        public StyleSheet this[int index] => _sheets[index];
-        public void Add(StyleSheet sheet) { if (sheet != null && !_sheets.Contains(sheet)) _sheets.Add(sheet); }
-        public bool Remove(StyleSheet sheet) => _sheets.Remove(sheet);
-        public bool Contains(StyleSheet sheet) => _sheets.Contains(sheet);
-        public void Clear() => _sheets.Clear();
-    }
-
     public class VisualElement : Focusable
     {
         /// <summary>Bumped by any change that can move or resize something; a panel lays out again when it differs.</summary>
@@ -174,33 +135,24 @@ namespace UnityEngine.UIElements
         internal readonly InlineStyle inline;
         /// <summary>A part a control builds inside itself: left out of the screenshot (its own children are not).</summary>
         internal bool builtIn;
-        internal Rect _world, _layout, _lastGeometry;
-        internal List<ScheduledItem> _scheduled;
+        internal Rect _world, _layout;
         readonly List<string> _classes = new List<string>();
         bool _enabledSelf = true;
         ResolvedStyle _resolved;
-        VisualElementStyleSheetSet _sheets;
 
         public VisualElement() { inline = new InlineStyle(this); }
         public string name { get; set; } = "";
         public PickingMode pickingMode { get; set; } = PickingMode.Position;
-        public object userData { get; set; }
         public string tooltip { get; set; } = "";
-        public string viewDataKey { get; set; }
         public IStyle style => inline;
         public IResolvedStyle resolvedStyle => _resolved ??= new ResolvedStyle(this);
-        public VisualElementStyleSheetSet styleSheets => _sheets ??= new VisualElementStyleSheetSet();
-        public IVisualElementScheduler schedule => new Scheduler(this);
-        public void MarkDirtyRepaint() { }
 
         // --- classes -----------------------------------------------------------------------------
         public IEnumerable<string> GetClasses() => _classes.ToArray();
         public bool ClassListContains(string cls) => _classes.Contains(cls);
         public void AddToClassList(string cls) { if (!string.IsNullOrEmpty(cls) && !_classes.Contains(cls)) _classes.Add(cls); }
         public void RemoveFromClassList(string cls) => _classes.Remove(cls);
-        public void ToggleInClassList(string cls) => EnableInClassList(cls, !ClassListContains(cls));
         public void EnableInClassList(string cls, bool enable) { if (enable) AddToClassList(cls); else RemoveFromClassList(cls); }
-        public void ClearClassList() => _classes.Clear();
 
         // --- tree --------------------------------------------------------------------------------
         public Hierarchy hierarchy => new Hierarchy(this);
@@ -213,7 +165,6 @@ namespace UnityEngine.UIElements
 
         public int childCount => contentContainer == this ? hierarchy.childCount : contentContainer.childCount;
         public VisualElement this[int index] => contentContainer == this ? hierarchy[index] : contentContainer[index];
-        public VisualElement ElementAt(int index) => this[index];
         public int IndexOf(VisualElement element) => contentContainer == this ? hierarchy.IndexOf(element) : contentContainer.IndexOf(element);
         public IEnumerable<VisualElement> Children() => contentContainer == this ? hierarchy.Children() : contentContainer.Children();
         public void Add(VisualElement child) => Insert(childCount, child);
@@ -230,18 +181,7 @@ namespace UnityEngine.UIElements
         public void RemoveFromHierarchy() { if (_parent != null) _parent.HRemove(this); }
         /// <summary>True when the element is below this one (at any depth).</summary>
         public bool Contains(VisualElement child) { for (var e = child?._parent; e != null; e = e._parent) if (e == this) return true; return false; }
-        public T GetFirstAncestorOfType<T>() where T : class { for (var e = _parent; e != null; e = e._parent) if (e is T t) return t; return null; }
-        public T GetFirstOfType<T>() where T : class => this as T ?? GetFirstAncestorOfType<T>();
-        public VisualElement FindCommonAncestor(VisualElement other)
-        {
-            for (var a = this; a != null; a = a._parent) if (a == other || a.Contains(other)) return a;
-            return null;
-        }
 
-        public void BringToFront() => Move(_parent?._children?.Count - 1);
-        public void SendToBack() => Move(0);
-        public void PlaceInFront(VisualElement sibling) { if (sibling?._parent == _parent && sibling != this) { Move(null); Move(_parent._children.IndexOf(sibling) + 1); } }
-        public void PlaceBehind(VisualElement sibling) { if (sibling?._parent == _parent && sibling != this) { Move(null); Move(_parent._children.IndexOf(sibling)); } }
         // Moves among the siblings without detaching: a null index takes it out, to be put back by the next call.
         void Move(int? index)
         {
@@ -259,41 +199,22 @@ namespace UnityEngine.UIElements
             if (child == this || child.Contains(this)) throw new InvalidOperationException("An element can't be added below itself.");
             _children ??= new List<VisualElement>();
             if (child._parent == this && _children.IndexOf(child) < index) index--;
-            var oldPanel = child.PanelOf;
-            if (child._parent != null) child._parent.HRemove(child, false);
+            if (child._parent != null) child._parent.HRemove(child);
             _children.Insert(Math.Clamp(index, 0, _children.Count), child);
             child._parent = this;
             child._logicalParent = null;
             LayoutVersion++;
-            var p = PanelOf;
-            if (oldPanel != p)
-            {
-                if (oldPanel != null) child.Announce<DetachFromPanelEvent>(oldPanel, p);
-                if (p != null) child.Announce<AttachToPanelEvent>(oldPanel, p);
-            }
         }
 
-        internal void HRemove(VisualElement child, bool announce = true)
+        internal void HRemove(VisualElement child)
         {
             if (_children == null || !_children.Contains(child)) return;
             var p = PanelOf;
-            if (p != null)
-            {
-                if (p.focusController.focusedElement is VisualElement f && (f == child || child.Contains(f))) p.focusController.SetFocus(null);
-                if (p.hovered != null && (p.hovered == child || child.Contains(p.hovered))) p.hovered = null;
-                if (announce) child.Announce<DetachFromPanelEvent>(p, null);
-            }
+            if (p != null && p.focusController.focusedElement is VisualElement f && (f == child || child.Contains(f))) p.focusController.SetFocus(null);
             _children.Remove(child);
             child._parent = null;
             child._logicalParent = null;
             LayoutVersion++;
-        }
-
-        void Announce<T>(Panel from, Panel to) where T : PanelChangedEventBase<T>, new()
-        {
-            foreach (var e in Tree(this))
-                if (e.Listens(typeof(T)))
-                    using (var evt = PanelChangedEventBase<T>.GetPooled(from, to)) e.SendEvent(evt);
         }
 
         /// <summary>This element and everything below it, depth first.</summary>
@@ -339,7 +260,7 @@ namespace UnityEngine.UIElements
         public bool enabledSelf => _enabledSelf;
         public bool enabledInHierarchy { get { for (var e = this; e != null; e = e._parent) if (!e._enabledSelf) return false; return true; } }
         public void SetEnabled(bool value) => _enabledSelf = value;
-        // A disabled element gets no pointer, mouse or key events, as in Unity.
+        // A disabled element gets no pointer or key events, as in Unity.
         internal override bool Receives(EventBase e) => !e.needsEnabled || enabledInHierarchy;
 
         public override FocusController focusController => PanelOf?.focusController;
@@ -349,46 +270,22 @@ namespace UnityEngine.UIElements
         public Rect layout { get { var p = PanelOf; if (p == null) return new Rect(0f, 0f, float.NaN, float.NaN); p.EnsureLayout(); return _layout; } }
         /// <summary>The rectangle in panel coordinates (y down).</summary>
         public Rect worldBound { get { var p = PanelOf; if (p == null) return new Rect(0f, 0f, float.NaN, float.NaN); p.EnsureLayout(); return _world; } }
-        public Rect localBound => layout;
-        public Rect contentRect
-        {
-            get
-            {
-                var r = layout;
-                var s = inline;
-                float w = r.width;
-                float l = Layout.L(s._paddingLeft, w) + Layout.F(s._borderLeftWidth), t = Layout.L(s._paddingTop, w) + Layout.F(s._borderTopWidth);
-                float rr = Layout.L(s._paddingRight, w) + Layout.F(s._borderRightWidth), b = Layout.L(s._paddingBottom, w) + Layout.F(s._borderBottomWidth);
-                return new Rect(l, t, Mathf.Max(0f, r.width - l - rr), Mathf.Max(0f, r.height - t - b));
-            }
-        }
-        public Rect paddingRect { get { var r = layout; float l = Layout.F(inline._borderLeftWidth), t = Layout.F(inline._borderTopWidth);
-                return new Rect(l, t, r.width - l - Layout.F(inline._borderRightWidth), r.height - t - Layout.F(inline._borderBottomWidth)); } }
         public Vector2 WorldToLocal(Vector2 p) { var w = worldBound; return new Vector2(p.x - w.x, p.y - w.y); }
         public Vector2 LocalToWorld(Vector2 p) { var w = worldBound; return new Vector2(p.x + w.x, p.y + w.y); }
         public Rect WorldToLocal(Rect r) => new Rect(WorldToLocal(r.position), r.size);
         public Rect LocalToWorld(Rect r) => new Rect(LocalToWorld(r.position), r.size);
-        public virtual bool ContainsPoint(Vector2 localPoint) { var r = layout; return localPoint.x >= 0 && localPoint.y >= 0 && localPoint.x < r.width && localPoint.y < r.height; }
         public virtual bool Overlaps(Rect rectangle) => new Rect(0f, 0f, layout.width, layout.height).Overlaps(rectangle);
         /// <summary>The size of the element's own content (text, picture); the children are measured by the layout.</summary>
         internal virtual Vector2 MeasureOwn(float width) => Vector2.zero;
-        /// <summary>Shifts the children (a scroll view's viewport scrolls them).</summary>
-        internal virtual Vector2 ChildOffset => Vector2.zero;
 
         public override string ToString() => $"{GetType().Name} {name}".TrimEnd();
     }
 
     public class BindableElement : VisualElement
     {
-        public string bindingPath { get; set; }
     }
 
-    public class TemplateContainer : BindableElement
-    {
-        public string templateId { get; }
-        public TemplateContainer() { }
-        public TemplateContainer(string templateId) { this.templateId = templateId; }
-    }
+    public class TemplateContainer : BindableElement { }
 
     // --- queries ---------------------------------------------------------------------------------
 
@@ -422,7 +319,6 @@ namespace UnityEngine.UIElements
         public UQueryBuilder<T> Name(string name) => Where(e => e.name == name);
         public UQueryBuilder<T> Class(string className) => Where(e => e.ClassListContains(className));
         public UQueryBuilder<T> Visible(bool visible) => Where(e => e.visible == visible);
-        public UQueryBuilder<T> Enabled(bool enabled) => Where(e => e.enabledInHierarchy == enabled);
         public UQueryBuilder<T> Build() => this;
         public IEnumerator<T> GetEnumerator()
         {
@@ -437,84 +333,9 @@ namespace UnityEngine.UIElements
         }
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public T First() { foreach (var e in this) return e; return null; }
-        public T Last() { T last = null; foreach (var e in this) last = e; return last; }
-        public T AtIndex(int index) { int i = 0; foreach (var e in this) if (i++ == index) return e; return null; }
         public List<T> ToList() => new List<T>(this);
         public void ToList(List<T> results) => results.AddRange(this);
         public void ForEach(Action<T> action) { foreach (var e in ToList()) action(e); }
         public List<TR> ForEach<TR>(Func<T, TR> func) { var r = new List<TR>(); foreach (var e in ToList()) r.Add(func(e)); return r; }
-    }
-
-    // --- scheduled work --------------------------------------------------------------------------
-
-    public struct TimerState
-    {
-        public long start { get; set; }
-        public long now { get; set; }
-        public long deltaTime => now - start;
-    }
-
-    public interface IVisualElementScheduledItem
-    {
-        VisualElement element { get; }
-        bool isActive { get; }
-        void Resume();
-        void Pause();
-        void ExecuteLater(long delayMs);
-        IVisualElementScheduledItem StartingIn(long delayMs);
-        IVisualElementScheduledItem Every(long intervalMs);
-        IVisualElementScheduledItem Until(Func<bool> stopCondition);
-        IVisualElementScheduledItem ForDuration(long durationMs);
-    }
-
-    public interface IVisualElementScheduler
-    {
-        IVisualElementScheduledItem Execute(Action<TimerState> timerUpdateEvent);
-        IVisualElementScheduledItem Execute(Action updateEvent);
-    }
-
-    sealed class Scheduler : IVisualElementScheduler
-    {
-        readonly VisualElement _e;
-        internal Scheduler(VisualElement e) { _e = e; }
-        public IVisualElementScheduledItem Execute(Action<TimerState> a) => Add(new ScheduledItem(_e, a));
-        public IVisualElementScheduledItem Execute(Action a) => Add(new ScheduledItem(_e, _ => a()));
-        ScheduledItem Add(ScheduledItem item) { (_e._scheduled ??= new List<ScheduledItem>()).Add(item); return item; }
-    }
-
-    /// <summary>Work run by the element's panel on the frames (Time.time), while the element is on a panel.</summary>
-    sealed class ScheduledItem : IVisualElementScheduledItem
-    {
-        readonly Action<TimerState> _action;
-        long _start, _next, _delay, _interval, _duration, _lastRun;
-        bool _repeat;
-        Func<bool> _until;
-        internal static long Now => (long)(Time.timeAsDouble * 1000.0);
-        public VisualElement element { get; }
-        public bool isActive { get; private set; } = true;
-        internal ScheduledItem(VisualElement e, Action<TimerState> action) { element = e; _action = action; _start = _next = _lastRun = Now; }
-        public void Resume() { if (!isActive) { isActive = true; _next = Now + _delay; Readd(); } }
-        public void Pause() => isActive = false;
-        public void ExecuteLater(long delayMs) { _next = Now + delayMs; isActive = true; Readd(); }
-        public IVisualElementScheduledItem StartingIn(long delayMs) { _delay = delayMs; _next = _start + delayMs; return this; }
-        public IVisualElementScheduledItem Every(long intervalMs) { _interval = Math.Max(0, intervalMs); _repeat = true; return this; }
-        public IVisualElementScheduledItem Until(Func<bool> stopCondition) { _until = stopCondition; return this; }
-        public IVisualElementScheduledItem ForDuration(long durationMs) { _duration = durationMs; return this; }
-        void Readd() { var list = element._scheduled ??= new List<ScheduledItem>(); if (!list.Contains(this)) list.Add(this); }
-
-        /// <summary>False once the item is finished or paused (it then leaves the element's list).</summary>
-        internal bool Tick(long now)
-        {
-            if (!isActive) return false;
-            if (_until != null && _until()) { isActive = false; return false; }
-            if (_duration > 0 && now - _start > _duration) { isActive = false; return false; }
-            if (now < _next) return true;
-            var state = new TimerState { start = _lastRun, now = now };
-            _lastRun = now;
-            try { _action(state); } catch (Exception ex) { Debug.LogException(ex); }
-            if (_repeat || _until != null || _duration > 0) { _next = now + _interval; return isActive; }
-            isActive = false;
-            return false;
-        }
     }
 }

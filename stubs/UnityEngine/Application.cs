@@ -10,18 +10,12 @@ namespace UnityEngine
     {
         internal static bool quitting;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         public static bool isBatchMode => Array.IndexOf(Environment.GetCommandLineArgs(), "-batchmode") >= 0;
-        public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static bool isFocused => true;
         public static string version => "1.0";
         public static string productName => "GrandLine";
         public static string companyName => "GrandLine";
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static string dataPath => Path.Combine(AppContext.BaseDirectory, "GrandLine_Data");
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static string temporaryCachePath => Path.GetTempPath();
         /// <summary>A folder under the user's home, as Unity's is on Linux.</summary>
         public static string persistentDataPath
         {

@@ -21,6 +21,5 @@ namespace UnityEngine
         public RequireComponent(Type type, Type type2) { Types = new[] { type, type2 }; }
         public RequireComponent(Type type, Type type2, Type type3) { Types = new[] { type, type2, type3 }; }
     }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class DefaultExecutionOrder : Attribute { public DefaultExecutionOrder(int order) { } }
 }

@@ -3,10 +3,10 @@ using System;
 
 namespace UnityEngine
 {
-    /// <summary>A clip's shape only: its name, length in samples, channels and rate. There is no sound data.</summary>
+    /// <summary>A clip's shape only: its name, length in samples and rate. There is no sound data.</summary>
     public sealed class AudioClip : Object
     {
-        int _samples, _channels, _frequency;
+        int _samples, _frequency;
         public float length => _frequency > 0 ? (float)_samples / _frequency : 0f;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
@@ -14,7 +14,7 @@ namespace UnityEngine
             if (lengthSamples <= 0) throw new ArgumentException("lengthSamples must be positive", nameof(lengthSamples));
             if (channels <= 0) throw new ArgumentException("channels must be positive", nameof(channels));
             if (frequency <= 0) throw new ArgumentException("frequency must be positive", nameof(frequency));
-            return new AudioClip { name = name, _samples = lengthSamples, _channels = channels, _frequency = frequency };
+            return new AudioClip { name = name, _samples = lengthSamples, _frequency = frequency };
         }
     }
 

@@ -27,7 +27,6 @@ namespace UnityEngine
         [SerializeField] bool _isTrigger;
         public bool enabled { get => _enabled; set => _enabled = value; }
         public bool isTrigger { get => _isTrigger; set => _isTrigger = value; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         protected virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.one);
         public Bounds bounds => Geometry.WorldBounds(LocalBounds, transform);
         public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
@@ -67,15 +66,6 @@ namespace UnityEngine
     {
         [SerializeField] Mesh _mesh;
         public Mesh sharedMesh { get => _mesh ?? GetComponent<MeshFilter>()?.sharedMesh; set => _mesh = value; }
-        public bool convex { get; set; }
         protected override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero);
-    }
-
-    public class Rigidbody : Component
-    {
-        [SerializeField] bool _isKinematic;
-        [SerializeField] bool _useGravity = true;
-        public bool isKinematic { get => _isKinematic; set => _isKinematic = value; }
-        public bool useGravity { get => _useGravity; set => _useGravity = value; }
     }
 }

@@ -25,9 +25,6 @@ namespace UnityEngine
         public static void LogError(object message) => Write("Error: " + message);
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception e) => Write("Exception: " + e);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void Assert(bool condition, object message = null) { if (!condition) LogError("Assertion failed: " + message); }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c = default, float duration = 0f) { }
-        public static void DrawRay(Vector3 a, Vector3 d, Color c = default, float duration = 0f) { }
     }
 }

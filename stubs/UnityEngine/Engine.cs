@@ -197,11 +197,9 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static double timeAsDouble => time;
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime => deltaTime;
         public static float unscaledTime => time;
         public static float realtimeSinceStartup => time;
         public static float timeSinceLevelLoad => time;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         internal static void Advance(float dt) { deltaTime = dt; time += dt; frameCount++; }

@@ -142,12 +142,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (var go in Engine.SceneObjects()) if (go.activeInHierarchy && go.tag == tag) list.Add(go);
-            return list.ToArray();
-        }
 
         /// <summary>A unit shape with a mesh, a renderer with the default material, and a collider.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)
@@ -169,6 +163,5 @@ namespace UnityEngine
     public struct Scene
     {
         public string name => "Bootstrap";
-        public bool IsValid() => true;
     }
 }

@@ -9,8 +9,6 @@ namespace UnityEngine
         public int value;
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
-        public static int GetMask(params string[] names) => -1;
-        public static int NameToLayer(string name) => 0;
     }
 }
 
@@ -18,7 +16,6 @@ namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        public static Scene GetActiveScene() => default;
     }
 }
 
@@ -28,6 +25,5 @@ namespace UnityEngine.EventSystems
     public class EventSystem : Behaviour
     {
         public static EventSystem current { get; set; }
-        public bool IsPointerOverGameObject() => false;
     }
 }

@@ -68,6 +68,5 @@ namespace UnityEngine
             var all = FindObjectsByType<T>(FindObjectsSortMode.None);
             return all.Length > 0 ? all[0] : null;
         }
-        public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
     }
 }

@@ -13,12 +13,9 @@ namespace UnityEngine
         public Transform transform => collider != null ? collider.transform : null;
     }
 
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
@@ -55,25 +52,16 @@ namespace UnityEngine
         }
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     /// <summary>Projects through its transform and field of view onto the fixed screen.</summary>
     public class Camera : Behaviour
     {
         [SerializeField] float _fieldOfView = 60f;
-        [SerializeField] float _nearClipPlane = 0.3f;
         [SerializeField] float _farClipPlane = 1000f;
         [SerializeField] Color _backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        [SerializeField] CameraClearFlags _clearFlags = CameraClearFlags.Skybox;
 
-        public float fieldOfView { get => _fieldOfView; set => _fieldOfView = value; }
-        public float nearClipPlane { get => _nearClipPlane; set => _nearClipPlane = value; }
         public float farClipPlane { get => _farClipPlane; set => _farClipPlane = value; }
         public Color backgroundColor { get => _backgroundColor; set => _backgroundColor = value; }
-        public CameraClearFlags clearFlags { get => _clearFlags; set => _clearFlags = value; }
         public float aspect => (float)Screen.width / Screen.height;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
 
         // Every camera made, so finding the main one doesn't walk the whole scene each call.
         static readonly List<Camera> _cameras = new List<Camera>();
@@ -116,9 +104,6 @@ namespace UnityEngine
             var v = WorldToViewportPoint(world);
             return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
         }
-        public Vector3 ViewportToWorldPoint(Vector3 viewport) => ViewportPointToRay(viewport).origin
-            + (transform.rotation * new Vector3((2f * viewport.x - 1f) * Tan * aspect, (2f * viewport.y - 1f) * Tan, 1f)) * viewport.z;
-        public Vector3 ScreenToWorldPoint(Vector3 screen) => ViewportToWorldPoint(new Vector3(screen.x / Screen.width, screen.y / Screen.height, screen.z));
     }
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
@@ -128,7 +113,6 @@ namespace UnityEngine
     {
         public static int width => 1280;
         public static int height => 720;
-        public static float dpi => 96f;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static bool fullScreen { get => fullScreenMode != FullScreenMode.Windowed; set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
         public static void SetResolution(int width, int height, FullScreenMode mode) => fullScreenMode = mode;
@@ -138,10 +122,7 @@ namespace UnityEngine
     public class Display
     {
         public static Display main { get; } = new Display();
-        public static Display[] displays => new[] { main };
         public int systemWidth => 1920;
         public int systemHeight => 1080;
-        public int renderingWidth => Screen.width;
-        public int renderingHeight => Screen.height;
     }
 }

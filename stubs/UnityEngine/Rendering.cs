@@ -10,7 +10,6 @@ namespace UnityEngine
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
     public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
     public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
 
     public class Shader : Object
@@ -47,18 +46,14 @@ namespace UnityEngine
         public Shader shader { get => _shader; set => _shader = value; }
         public int renderQueue { get; set; } = 2000;
         public Color color { get => GetColor("_BaseColor"); set => SetColor("_BaseColor", value); }
-        public Texture mainTexture { get => GetTexture("_BaseMap"); set => SetTexture("_BaseMap", value); }
         public bool HasProperty(string name) => _colors.ContainsKey(name) || _floats.ContainsKey(name) || _textures.ContainsKey(name);
         public void SetColor(string name, Color value) => _colors[name] = value;
         public Color GetColor(string name) => _colors.TryGetValue(name, out var c) ? c : Color.white;
         public void SetFloat(string name, float value) => _floats[name] = value;
         public float GetFloat(string name) => _floats.TryGetValue(name, out var f) ? f : 0f;
         public void SetInt(string name, int value) => _floats[name] = value;
-        public void SetTexture(string name, Texture value) => _textures[name] = value;
-        public Texture GetTexture(string name) => _textures.TryGetValue(name, out var t) ? t : null;
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
         public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
     }
 
     public class Texture : Object
@@ -91,22 +86,10 @@ namespace UnityEngine
             if (colors.Length != _pixels.Length) throw new ArgumentException("SetPixels: array size doesn't match the texture.");
             Array.Copy(colors, _pixels, colors.Length);
         }
-        public void SetPixel(int x, int y, Color c) => _pixels[y * width + x] = c;
-        public Color GetPixel(int x, int y)
-        {
-            if (!isReadable) throw new InvalidOperationException($"Texture '{name}' is not readable.");
-            return _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        }
-        public Color[] GetPixels()
-        {
-            if (!isReadable) throw new InvalidOperationException($"Texture '{name}' is not readable.");
-            return (Color[])_pixels.Clone();
-        }
         public void Apply() => Apply(true, false);
         public void Apply(bool updateMipmaps) => Apply(updateMipmaps, false);
         /// <summary>makeNoLongerReadable drops the CPU copy; the stand-in keeps it for its own screen capture.</summary>
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) isReadable = false; }
-        internal Color[] Pixels => _pixels;
     }
 
     public class Mesh : Object
@@ -153,14 +136,10 @@ namespace UnityEngine
         [SerializeField] bool _enabled = true;
         [SerializeField] Material[] _materials = new Material[1];
         [SerializeField] ShadowCastingMode _shadowCastingMode = ShadowCastingMode.On;
-        [SerializeField] bool _receiveShadows = true;
 
         public bool enabled { get => _enabled; set => _enabled = value; }
-        public bool isVisible => _enabled && gameObject.activeInHierarchy;
         public ShadowCastingMode shadowCastingMode { get => _shadowCastingMode; set => _shadowCastingMode = value; }
-        public bool receiveShadows { get => _receiveShadows; set => _receiveShadows = value; }
         public Material sharedMaterial { get => _materials.Length > 0 ? _materials[0] : null; set { if (_materials.Length == 0) _materials = new Material[1]; _materials[0] = value; } }
-        public Material[] sharedMaterials { get => (Material[])_materials.Clone(); set => _materials = (Material[])value.Clone(); }
         /// <summary>As in Unity, reading material gives this renderer its own copy.</summary>
         public Material material
         {
@@ -171,7 +150,6 @@ namespace UnityEngine
             }
             set => sharedMaterial = value;
         }
-        public Material[] materials { get => sharedMaterials; set => sharedMaterials = value; }
         readonly HashSet<Material> _owned = new HashSet<Material>();
 
         /// <summary>The world box of the mesh under this transform.</summary>
@@ -185,7 +163,6 @@ namespace UnityEngine
         }
     }
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { }
 
     public class Light : Behaviour
     {
@@ -194,30 +171,25 @@ namespace UnityEngine
         [SerializeField] float _intensity = 1f;
         [SerializeField] float _range = 10f;
         [SerializeField] float _shadowStrength = 1f;
-        [SerializeField] LightShadows _shadows;
         public LightType type { get => _type; set => _type = value; }
         public Color color { get => _color; set => _color = value; }
         public float intensity { get => _intensity; set => _intensity = value; }
         public float range { get => _range; set => _range = value; }
         public float shadowStrength { get => _shadowStrength; set => _shadowStrength = value; }
-        public LightShadows shadows { get => _shadows; set => _shadows = value; }
     }
 
     public static class RenderSettings
     {
         public static AmbientMode ambientMode { get; set; } = AmbientMode.Skybox;
-        public static Color ambientLight { get; set; }
         public static Color ambientSkyColor { get; set; }
         public static Color ambientEquatorColor { get; set; }
         public static Color ambientGroundColor { get; set; }
         public static bool fog { get; set; }
         public static Color fogColor { get; set; }
         public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
-        public static float fogDensity { get; set; } = 0.01f;
         public static float fogStartDistance { get; set; }
         public static float fogEndDistance { get; set; } = 300f;
         public static Material skybox { get; set; }
-        public static Light sun { get; set; }
     }
 }
 

@@ -20,7 +20,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
         public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
         public Vector3 localScale { get => _localScale; set => _localScale = value; }
-        public Vector3 localEulerAngles { get => _localRotation.eulerAngles; set => _localRotation = Quaternion.Euler(value); }
 
         public Vector3 position
         {
@@ -54,10 +53,7 @@ namespace UnityEngine
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
 
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public void Translate(Vector3 d) => Translate(d, Space.Self);
         public void Translate(Vector3 d, Space space) => position += space == Space.Self ? TransformDirection(d) : d;
         public void Rotate(Vector3 euler) => Rotate(euler, Space.Self);
@@ -80,16 +76,6 @@ namespace UnityEngine
         public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public int GetSiblingIndex() => _parent == null ? 0 : _parent.children.IndexOf(this);
-        public void SetSiblingIndex(int index)
-        {
-            if (_parent == null) return;
-            _parent.children.Remove(this);
-            _parent.children.Insert(Math.Clamp(index, 0, _parent.children.Count), this);
-        }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t._parent) if (t == p) return true; return false; }
         public IEnumerator GetEnumerator() => new List<Transform>(children).GetEnumerator();
 
         public void SetParent(Transform p) => SetParent(p, true);
@@ -111,7 +97,6 @@ namespace UnityEngine
             }
             if (!wasActive && gameObject.activeInHierarchy) Engine.NotifyTree(gameObject, true);
         }
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
 
         /// <summary>A child by name, or a path "a/b" down the hierarchy.</summary>
         public Transform Find(string path)

@@ -30,7 +30,6 @@ namespace UnityEngine
         public static float Log(float f, float p) => MathF.Log(f) / MathF.Log(p);
         public static float Log10(float f) => MathF.Log10(f);
         public static float Floor(float f) => MathF.Floor(f);
-        public static float Ceil(float f) => MathF.Ceiling(f);
         public static float Round(float f) => MathF.Round(f);
         public static int FloorToInt(float f) => (int)MathF.Floor(f);
         public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
@@ -53,27 +52,8 @@ namespace UnityEngine
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
         public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0f;
-        public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
-
-        public static float MoveTowards(float current, float target, float maxDelta) =>
-            Math.Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
-
-        public static float MoveTowardsAngle(float current, float target, float maxDelta)
-        {
-            float d = DeltaAngle(current, target);
-            if (-maxDelta < d && d < maxDelta) return target;
-            return MoveTowards(current, current + d, maxDelta);
-        }
-
-        /// <summary>Shortest signed difference between two angles in degrees, in [-180, 180].</summary>
-        public static float DeltaAngle(float current, float target)
-        {
-            float d = Repeat(target - current, 360f);
-            return d > 180f ? d - 360f : d;
-        }
 
         public static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0f, length);
-        public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - MathF.Abs(t - length); }
 
         public static float SmoothStep(float from, float to, float t)
         {
@@ -105,49 +85,6 @@ namespace UnityEngine
                 currentVelocity = deltaTime > 0f ? (result - target) / deltaTime : 0f;
             }
             return result;
-        }
-
-        public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed = Infinity)
-            => SmoothDamp(current, current + DeltaAngle(current, target), ref currentVelocity, smoothTime, maxSpeed, FrameDeltaTime);
-
-        public static bool IsPowerOfTwo(int v) => v > 0 && (v & (v - 1)) == 0;
-        public static int NextPowerOfTwo(int v) { int p = 1; while (p < v) p <<= 1; return p; }
-        public static int ClosestPowerOfTwo(int v) { int n = NextPowerOfTwo(v); int m = n >> 1; return m > 0 && v - m < n - v ? m : n; }
-        public static float GammaToLinearSpace(float c) => c <= 0.04045f ? c / 12.92f : MathF.Pow((c + 0.055f) / 1.055f, 2.4f);
-        public static float LinearToGammaSpace(float c) => c <= 0.0031308f ? c * 12.92f : 1.055f * MathF.Pow(c, 1f / 2.4f) - 0.055f;
-
-        // 2D gradient noise on a fixed hashed lattice; smooth, continuous, result in [0, 1].
-        private static readonly int[] Perm = BuildPerm();
-        private static int[] BuildPerm()
-        {
-            var p = new int[512];
-            var rng = new System.Random(12345);
-            for (int i = 0; i < 256; i++) p[i] = i;
-            for (int i = 255; i > 0; i--) { int j = rng.Next(i + 1); (p[i], p[j]) = (p[j], p[i]); }
-            for (int i = 0; i < 256; i++) p[i + 256] = p[i];
-            return p;
-        }
-        private static float Grad(int h, float x, float y)
-        {
-            switch (h & 7)
-            {
-                case 0: return x + y; case 1: return -x + y; case 2: return x - y; case 3: return -x - y;
-                case 4: return x; case 5: return -x; case 6: return y; default: return -y;
-            }
-        }
-        private static float Fade(float t) => t * t * t * (t * (t * 6f - 15f) + 10f);
-
-        public static float PerlinNoise(float x, float y)
-        {
-            float fx = MathF.Floor(x), fy = MathF.Floor(y);
-            int xi = (int)((long)fx & 255), yi = (int)((long)fy & 255);
-            float dx = x - fx, dy = y - fy;
-            float u = Fade(dx), v = Fade(dy);
-            int aa = Perm[Perm[xi] + yi], ab = Perm[Perm[xi] + yi + 1], ba = Perm[Perm[xi + 1] + yi], bb = Perm[Perm[xi + 1] + yi + 1];
-            float n0 = LerpUnclamped(Grad(aa, dx, dy), Grad(ba, dx - 1f, dy), u);
-            float n1 = LerpUnclamped(Grad(ab, dx, dy - 1f), Grad(bb, dx - 1f, dy - 1f), u);
-            float n = LerpUnclamped(n0, n1, v); // roughly in [-1, 1]
-            return Clamp01(0.5f + 0.5f * n);
         }
     }
 }

@@ -9,8 +9,6 @@ namespace UnityEngine
         private static System.Random _rng = new System.Random();
         private static readonly object Gate = new object();
 
-        public static void InitState(int seed) { lock (Gate) _rng = new System.Random(seed); }
-
         /// <summary>Uniform in [0, 1], both ends included.</summary>
         public static float value { get { lock (Gate) return (float)(_rng.Next() / (double)(int.MaxValue - 1)); } }
 
@@ -23,26 +21,6 @@ namespace UnityEngine
 
         /// <summary>Float in [min, max], both ends included.</summary>
         public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float ang = value * 2f * MathF.PI, r = MathF.Sqrt(value);
-                return new Vector2(MathF.Cos(ang) * r, MathF.Sin(ang) * r);
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = value * 2f - 1f, ang = value * 2f * MathF.PI, s = MathF.Sqrt(MathF.Max(0f, 1f - z * z));
-                return new Vector3(MathF.Cos(ang) * s, MathF.Sin(ang) * s, z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere => onUnitSphere * MathF.Cbrt(value);
 
         public static Quaternion rotationUniform
         {
