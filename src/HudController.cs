@@ -101,7 +101,12 @@ namespace GrandLine
 
         bool Filled()
         {
-            if (_game0 != null && _name.value.Trim().Length > 0 && _password.value.Length > 0) return true;
+            if (_game0 != null && _name.value.Trim().Length > 0 && _password.value.Length > 0)
+            {
+                if (_password.value.Length >= Passwords.MinLength && _password.value.Length <= Passwords.MaxLength) return true;
+                _menuMessage.text = $"A password is {Passwords.MinLength} to {Passwords.MaxLength} characters long.";
+                return false;
+            }
             _menuMessage.text = "Enter your name and password.";
             return false;
         }
@@ -203,6 +208,7 @@ namespace GrandLine
             {
                 Vector2 at = mouse.position.ReadValue();
                 PointerOverUI = panel.Pick(RuntimePanelUtils.ScreenToPanel(panel, new Vector2(at.x, Screen.height - at.y))) != null;
+                OverlayController.Hovered = PointerOverUI ? null : NameplateAt(at);
                 if (!PointerOverUI && (mouse.leftButton.wasPressedThisFrame || mouse.rightButton.wasPressedThisFrame)) ClosePopup();
             }
             ChatFocused = _chat.focusController != null && _chat.focusController.focusedElement == _chat;

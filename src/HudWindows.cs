@@ -114,6 +114,7 @@ namespace GrandLine
             ulong id = harbour.NetworkObjectId;
             Window("chart", $"{harbour.Name.Value}: the chart", harbour, Harbour.ChartRange, body =>
             {
+                if (harbour is ShipNpc ship) Btn(body, "Open the hold", () => OpenHold(ship), "open-hold");
                 for (int i = 0; i < Islands.All.Length && i < fares.Length; i++)
                 {
                     int index = i;

@@ -55,6 +55,14 @@ namespace GrandLine
             return Hits;
         }
 
+        /// <summary>The name plate of the nearest thing under a screen point, or null when nothing is there.</summary>
+        static INameplate NameplateAt(Vector2 screen)
+        {
+            foreach (RaycastHit hit in HitsAt(screen))
+                if (hit.collider.GetComponentInParent<INameplate>() is INameplate plate) return plate;
+            return null;
+        }
+
         /// <summary>The right-click menu: each thing's verb (or Attack), Walk here, then Examine.</summary>
         public void OpenWorldMenu(Vector2 screen)
         {

@@ -6,6 +6,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using UnityEngine;
@@ -72,6 +73,8 @@ namespace GrandLine
             Uri root = new UriBuilder("http", address, port).Uri;
             string json;
             try { json = await http.GetStringAsync(new Uri(root, "latest.json?t=" + DateTime.UtcNow.Ticks)); }
+            // Nothing listening: the server serves no updates (UpdateServer opens no port then), so nothing is newer.
+            catch (HttpRequestException e) when (e.GetBaseException() is SocketException { SocketErrorCode: SocketError.ConnectionRefused }) { return (Outcome.UpToDate, null); }
             catch (Exception e) { return (Outcome.Failed, Unreachable(e, where, "latest.json")); }
 
             Latest latest = null;

@@ -46,6 +46,29 @@ namespace GrandLine.Tests
             ((TextField)Named("password")).value = "";
             Named("login-button").Click();
             Assert.Equal("Enter your name and password.", ((Label)Named("login").Q(className: "message")).text);
+            ((TextField)Named("name")).value = "Usopp";
+            ((TextField)Named("password")).value = "a";
+            Named("host-button").Click();
+            Assert.Equal("A password is 6 to 64 characters long.", ((Label)Named("login").Q(className: "message")).text);
+            Assert.False(NetworkManager.Singleton.IsListening);
+        }
+
+        [Fact]
+        public void ASettingChangedBeforeQuittingIsReadOnTheNextStart()
+        {
+            string home = System.Environment.GetEnvironmentVariable("HOME");
+            System.Environment.SetEnvironmentVariable("HOME", Scene.TempDir());
+            try
+            {
+                Host(null);
+                HudController.Instance.ShowTabByName("settings");
+                ((Slider)Named("view-distance")).value = 1200;
+                HudController.Instance.ShowGameMenu();
+                Labelled("Quit").Click();
+                Scene.Start();
+                Assert.Equal(1200, GameSettings.ViewDistance);
+            }
+            finally { System.Environment.SetEnvironmentVariable("HOME", home); }
         }
 
         [Fact]
@@ -158,6 +181,18 @@ namespace GrandLine.Tests
             Scene.Run(0.1f);
             Assert.Equal(new[] { 2, 15 }, Me.Hold.ToArray());
             Assert.Equal("Below decks  2/60", ((Label)Named("hold").Q(className: "heading")).text);
+        }
+
+        [Fact]
+        public void TheShipsOwnerOpensHerHoldFromHerChart()
+        {
+            Host(null);
+            Me.Say("/flag merry");
+            Scene.Run(1f);
+            Me.InteractWith(Beside<ShipNpc>("Going Merry"));
+            Scene.RunUntil(() => Named("chart") != null, 5f);
+            Labelled("Open the hold").Click();
+            Assert.NotNull(Named("hold"));
         }
 
         [Fact]

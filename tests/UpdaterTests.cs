@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading;
+using System.Threading.Tasks;
+using GrandLine.Host;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Xunit;
@@ -103,11 +108,42 @@ namespace GrandLine.Tests
         }
 
         [Fact]
-        public void NoServerAtTheAddressGivesAReason()
+        public void APortThatAnswersWithoutServingUpdatesGivesAReason()
         {
-            var (outcome, why, _) = Check(Scene.FreePort());
-            Assert.Equal(Updater.Outcome.Failed, outcome);
-            Assert.Contains("Couldn't reach the update server at 127.0.0.1", why);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(async () => { while (true) (await listener.AcceptTcpClientAsync()).Close(); });
+            try
+            {
+                var (outcome, why, _) = Check(((IPEndPoint)listener.LocalEndpoint).Port);
+                Assert.Equal(Updater.Outcome.Failed, outcome);
+                Assert.Contains("Couldn't reach the update server at 127.0.0.1", why);
+            }
+            finally { listener.Stop(); }
+        }
+
+        /// <summary>A -host serves no updates, so a client that checks first finds nothing newer and logs in.</summary>
+        [Fact]
+        public void AClientCheckingForUpdatesJoinsAHostThatServesNone()
+        {
+            int port = Scene.FreePort();
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+            foreach (string arg in new[] { typeof(BootstrapScene).Assembly.Location, "-host", "-name", "Zoro", "-password", "swords1",
+                                           "-port", port.ToString(), "-saves", Scene.TempDir(), "-autoquit", "300" })
+                start.ArgumentList.Add(arg);
+            var hostSaid = new List<string>();
+            using var host = Process.Start(start);
+            host.OutputDataReceived += (_, e) => { lock (hostSaid) hostSaid.Add(e.Data); };
+            host.BeginOutputReadLine();
+            bool HostSaid(string line) { lock (hostSaid) return hostSaid.Contains(line); }
+            try
+            {
+                for (var end = DateTime.UtcNow.AddMinutes(2); !HostSaid("[GrandLine] Server started; marines spawned") && DateTime.UtcNow < end; ) Thread.Sleep(50);
+                Scene.Start("-client", "127.0.0.1", "-port", port.ToString(), "-check-updates", "-name", "Nami", "-password", "oranges1");
+                Scene.RunUntil(() => { Thread.Sleep(5); return HostSaid("[GrandLine] New character: Nami"); }, 600f);
+                Assert.False(Scene.Logged("[Updater] Not updated"));
+            }
+            finally { host.Kill(); host.WaitForExit(); }
         }
     }
 }

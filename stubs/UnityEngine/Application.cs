@@ -28,13 +28,14 @@ namespace UnityEngine
         }
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
 
-        /// <summary>Sends OnApplicationQuit to the scripts and ends the loop.</summary>
+        /// <summary>Sends OnApplicationQuit to the scripts, writes PlayerPrefs to disk and ends the loop.</summary>
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)
         {
             if (quitting) return;
             quitting = true;
             Engine.Quit();
+            PlayerPrefs.Save();
         }
     }
 }

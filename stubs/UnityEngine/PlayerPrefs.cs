@@ -8,6 +8,8 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         static Dictionary<string, JsonElement> _values;
+        /// <summary>A fresh scene is a fresh start: the values are read from disk again.</summary>
+        static PlayerPrefs() { Engine.Resetting += () => _values = null; }
         static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
 
         static Dictionary<string, JsonElement> Values
