@@ -139,8 +139,7 @@ namespace GrandLine.Tests
             try
             {
                 for (var end = DateTime.UtcNow.AddMinutes(2); !HostSaid("[GrandLine] Server started; marines spawned") && DateTime.UtcNow < end; ) Thread.Sleep(50);
-                Scene.Start("-client", "127.0.0.1", "-port", port.ToString(), "-check-updates", "-name", "Nami", "-password", "oranges1");
-                Scene.RunUntil(() => { Thread.Sleep(5); return HostSaid("[GrandLine] New character: Nami"); }, 600f);
+                LogInThrough(port, () => HostSaid("[GrandLine] New character: Nami"));
                 Assert.False(Scene.Logged("[Updater] Not updated"));
             }
             finally { host.Kill(); host.WaitForExit(); }
