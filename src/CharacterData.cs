@@ -157,8 +157,7 @@ namespace GrandLine
             // Pretty-printed JSON is written to a sibling .tmp file first, in the same directory
             // as the target.
             System.IO.File.WriteAllText(tmp, JsonUtility.ToJson(data, true));
-            System.IO.File.Copy(tmp, path, true);
-            System.IO.File.Delete(tmp);
+            System.IO.File.Move(tmp, path, true);
         }
 
         string PathFor(string name)

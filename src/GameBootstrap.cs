@@ -354,12 +354,14 @@ namespace GrandLine
             switch (verdict)
             {
                 case Verdict.WrongPassword:
+                // A new account's password checked against a saved one is a guess at it too.
+                case Verdict.Taken when !string.IsNullOrEmpty(data.PasswordHash):
                     _failures.TryGetValue(key, out var f);
                     int misses = f.misses + 1;
                     _failures[key] = misses >= MaxFailures
                         ? (0, Time.realtimeSinceStartup + LockoutSeconds)
                         : (misses, 0f);
-                    RejectPending(response, "Wrong password.");
+                    RejectPending(response, verdict == Verdict.Taken ? $"\"{name}\" is taken. Pick another name, or log in if it's yours." : "Wrong password.");
                     return;
 
                 case Verdict.Taken:

@@ -9,12 +9,11 @@ namespace GrandLine
     public static class ItemModels
     {
         /// <summary>
-        /// Keyed by the colour rounded to 8-bit channels plus a shiny flag, so two Colors that
-        /// differ only below 1/255 share one material, and metal and glassy parts of the same
-        /// colour land on the same entry.
+        /// Keyed by the colour rounded to 8-bit channels plus the metal and glassy flags, so two
+        /// Colors that differ only below 1/255 share one material.
         /// </summary>
-        static readonly Dictionary<(Color32 color, bool metal), Material> Materials =
-            new Dictionary<(Color32, bool), Material>();
+        static readonly Dictionary<(Color32 color, bool metal, bool glassy), Material> Materials =
+            new Dictionary<(Color32, bool, bool), Material>();
 
         /// <summary>
         /// Last template handed to Build or Paint; every later new material copies whatever this
@@ -250,10 +249,8 @@ namespace GrandLine
 
         static Material MaterialFor(Color color, bool metal, bool glassy)
         {
-            // Metal and glassy collapse into one flag here, so whichever of the two is made first
-            // for a colour sets its metallic and smoothness values for every later request with
-            // that key.
-            var key = ((Color32)color, metal || glassy);
+            // Metal and glassy each have their own entry per colour.
+            var key = ((Color32)color, metal, glassy);
             // A cached entry that Unity has destroyed compares equal to null, so it is rebuilt
             // instead of handing back a dead material.
             if (Materials.TryGetValue(key, out Material found) && found != null)
@@ -268,8 +265,7 @@ namespace GrandLine
             // lacks them keeps its own values without any error.
             m.SetColor("_BaseColor", color);
             m.SetFloat("_Metallic", metal ? 0.8f : 0f);
-            // Smoothness runs 0.65 for metal, 0.85 for glassy-only, 0.2 otherwise, but a glassy
-            // part that reuses a metal entry gets 0.65.
+            // Smoothness runs 0.65 for metal, 0.85 for glassy-only, 0.2 otherwise.
             m.SetFloat("_Smoothness", metal ? 0.65f : glassy ? 0.85f : 0.2f);
             // Emission is switched off even if the template had it on, so items never glow.
             m.DisableKeyword("_EMISSION");

@@ -24,7 +24,7 @@ namespace GrandLine
         public int PlateHp => 0;
         public int PlateMaxHp => 0;
         public bool PlateDead => false;
-        public bool PlateIsPlayer => true;
+        public bool PlateIsPlayer => false;
         public string PlateBubble => null;
         /// <summary>The verb for pressing E here.</summary>
         public virtual string Verb => "Talk-to";

@@ -88,15 +88,20 @@ namespace GrandLine
             bool behind = vp.z <= 0f;
             if (behind)
             {
-                // Behind the camera: mirror it across the centre so it sits on the nearer edge.
+                // Behind the camera: mirror it across the centre, then push it out along that line
+                // to the nearer edge.
                 vp = new Vector3(1f - vp.x, 1f - vp.y, -vp.z);
+                Vector2 edge = new Vector2(vp.x - 0.5f, vp.y - 0.5f);
+                if (edge.sqrMagnitude < 1e-6f) edge = Vector2.down;
+                edge /= 2f * Mathf.Max(Mathf.Abs(edge.x), Mathf.Abs(edge.y));
+                vp = new Vector3(0.5f + edge.x, 0.5f + edge.y, vp.z);
             }
 
             var resolved = _layer.resolvedStyle;
             float w = resolved.width, h = resolved.height;
             // Before the first layout pass the resolved size is NaN or zero; hide rather than
             // clamp to a negative range.
-            if (w <= 0f || h <= 0f) { HideMarker(); return; }
+            if (!(w > 0f) || !(h > 0f)) { HideMarker(); return; }
 
             float x = vp.x * w;
             float y = (1f - vp.y) * h;

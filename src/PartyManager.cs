@@ -52,11 +52,16 @@ namespace GrandLine
 
         public void Accept(PlayerController joiner, PlayerController from)
         {
-            // An invite must match the named inviter and be no older than 60 seconds.
+            // An invite must match the named inviter, be no older than 60 seconds, and come from
+            // someone who still leads their party or has none.
             if (!_invites.TryGetValue(joiner.OwnerClientId, out var invite)
                 || invite.from != from.OwnerClientId
-                || Time.time - invite.at > InviteSeconds)
+                || Time.time - invite.at > InviteSeconds
+                || (_byClient.TryGetValue(from.OwnerClientId, out Party led) && led.Leader != from.OwnerClientId))
             { joiner.Notify($"No invite from {from.Name.Value}."); return; }
+            // A party of their own made since the invite was sent comes first.
+            if (_byClient.ContainsKey(joiner.OwnerClientId))
+            { joiner.Notify("You already sail with someone."); return; }
             // The invite is consumed before the size check, so a full party still uses it up and
             // the joiner needs a fresh invite.
             _invites.Remove(joiner.OwnerClientId);

@@ -111,7 +111,7 @@ namespace GrandLine
             AudioFx.Play(Sfx.Sail, null, 0.8f);
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         private void MoveRpc(Vector3 point)
         {
             if (Throttled()) return;
@@ -129,7 +129,7 @@ namespace GrandLine
             _agent.SetDestination(point);
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         private void AttackRpc(ulong mobId)
         {
             if (Throttled()) return;
@@ -154,7 +154,7 @@ namespace GrandLine
             SetTarget(mob);
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         private void InteractRpc(ulong npcId)
         {
             if (Throttled()) return;
@@ -172,7 +172,7 @@ namespace GrandLine
             CookFirst = 0;
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         private void UseItemOnRpc(int bagIndex, ulong targetId)
         {
             if (Throttled()) return;
@@ -201,7 +201,7 @@ namespace GrandLine
         public void UseItemOn(int bagIndex, Interactable thing) { if (IsOwner && thing != null) UseItemOnRpc(bagIndex, thing.NetworkObjectId); }
 
         /// <summary>Chat lines and "/" commands, checked on the server.</summary>
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         private void SayRpc(FixedString128Bytes text)
         {
             if (Throttled()) return;
@@ -463,7 +463,7 @@ namespace GrandLine
             SetRunRpc(!Running.Value);
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         private void SetRunRpc(bool on)
         {
             // Counted against the same budget as the other commands.

@@ -122,8 +122,8 @@ namespace GrandLine
                 else if (_stalledSince == 0f) _stalledSince = Time.time;
                 // A rejected destination is reported right away; a stall only after three seconds,
                 // and either way no more than once every five seconds.
-                if (!accepted
-                    || (_stalledSince != 0f && Time.time - _stalledSince > 3f && Time.time >= _nextPathComplaint))
+                if ((!accepted || (_stalledSince != 0f && Time.time - _stalledSince > 3f))
+                    && Time.time >= _nextPathComplaint)
                 {
                     _nextPathComplaint = Time.time + 5f;
                     Debug.LogError($"[GrandLine] {Name.Value} is chasing {_target.Name.Value} but not moving. " +
@@ -197,7 +197,7 @@ namespace GrandLine
 
         // --- Abilities (server) ---------------------------------------------
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void UseAbilityRpc(int index)
         {
             if (Throttled()) return;
@@ -222,9 +222,10 @@ namespace GrandLine
             if (def.Kind != AbilityKind.Mend && (target == null || !target.IsAlive))
             { LogRpc($"{def.Name} needs a target."); return; }
 
-            // Non-ranged abilities reach 2.5 units, a little past the 1.9 melee swing range.
+            // Non-ranged abilities reach 2.5 units, a little past the 1.9 melee swing range; Mend
+            // reaches no one.
             float reach = def.Kind == AbilityKind.Ranged ? def.Range : 2.5f;
-            if (target != null && Vector3.Distance(transform.position, target.transform.position) > reach)
+            if (def.Kind != AbilityKind.Mend && target != null && Vector3.Distance(transform.position, target.transform.position) > reach)
             { LogRpc($"You're too far away for {def.Name}."); return; }
 
             // The cooldown is spent here, before the wind-up, so a delayed or cancelled landing
@@ -335,7 +336,7 @@ namespace GrandLine
 
         // --- Equipment --------------------------------------------------------
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void EquipRpc(int inventoryIndex)
         {
             if (Throttled()) return;
@@ -352,7 +353,7 @@ namespace GrandLine
             LogRpc(need.Slot == Slot.Weapon ? $"You wield the {need.Name}." : $"You put on the {need.Name}.");
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void UnequipRpc(int slot)
         {
             if (Throttled()) return;
@@ -368,7 +369,7 @@ namespace GrandLine
             if (removed != null) LogRpc($"You take off the {removed.Name}.");
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void MoveItemRpc(int from, int to)
         {
             if (Throttled()) return;
@@ -378,7 +379,7 @@ namespace GrandLine
             Inventory[to] = was;
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void DropRpc(int inventoryIndex)
         {
             if (Throttled()) return;
@@ -392,7 +393,7 @@ namespace GrandLine
             if (onGround != null) LogRpc($"You drop the {onGround.DisplayName}.");
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void UseRpc(int inventoryIndex)
         {
             if (Throttled()) return;
@@ -452,7 +453,7 @@ namespace GrandLine
             if (HudController.Instance != null) HudController.Instance.OpenChart(Find<Harbour>(harbourId), fares);
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void SailRpc(ulong harbourId, int islandIndex)
         {
             if (Throttled()) return;

@@ -44,7 +44,7 @@ namespace GrandLine
             return ship;
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void StowRpc(ulong shipId, int inventoryIndex)
         {
             if (Throttled() || Dead.Value || !Holding(inventoryIndex) || HoldInReach(shipId) == null) return;
@@ -58,7 +58,7 @@ namespace GrandLine
             Inventory[inventoryIndex] = 0;
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void StowAllRpc(ulong shipId)
         {
             if (Throttled() || Dead.Value || HoldInReach(shipId) == null) return;
@@ -72,7 +72,7 @@ namespace GrandLine
                 : $"You stow {stowed} things below.");
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void TakeRpc(ulong shipId, int holdIndex)
         {
             if (Throttled() || Dead.Value || holdIndex < 0 || holdIndex >= Hold.Count
@@ -84,7 +84,7 @@ namespace GrandLine
             Hold.RemoveAt(holdIndex);
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void TakeAllRpc(ulong shipId)
         {
             if (Throttled() || Dead.Value || HoldInReach(shipId) == null) return;
@@ -110,7 +110,7 @@ namespace GrandLine
         }
 
         /// <summary>Buy server-side: coin off your purse, item into the bag.</summary>
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void BuyRpc(ulong shopId, int itemId)
         {
             if (Throttled() || Dead.Value) return;
@@ -132,7 +132,7 @@ namespace GrandLine
             LogRpc($"You buy the {def.Name} for {price} berries.");
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void SellRpc(ulong shopId, int inventoryIndex)
         {
             if (Throttled() || Dead.Value || !Holding(inventoryIndex)) return;
@@ -186,7 +186,7 @@ namespace GrandLine
             return true;
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void DepositRpc(ulong bankerId, int bagIndex, int count)
         {
             if (Throttled() || Dead.Value || !Holding(bagIndex) || BankInReach(bankerId) == null) return;
@@ -206,7 +206,7 @@ namespace GrandLine
                     }
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void DepositAllRpc(ulong bankerId)
         {
             if (Throttled() || Dead.Value || BankInReach(bankerId) == null) return;
@@ -214,7 +214,7 @@ namespace GrandLine
                 if (Inventory[i] > 0) { if (!Bank(Inventory[i], 1)) { LogRpc("Your bank is full."); return; } Inventory[i] = 0; }
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void DepositWornRpc(ulong bankerId)
         {
             if (Throttled() || Dead.Value || BankInReach(bankerId) == null) return;
@@ -223,7 +223,7 @@ namespace GrandLine
             RecalculateGear();
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void WithdrawRpc(ulong bankerId, int bankIndex, int count)
         {
             if (Throttled() || Dead.Value || bankIndex < 0 || bankIndex >= BankIds.Count
@@ -240,11 +240,11 @@ namespace GrandLine
             // BankCounts stay index-aligned.
             if (take == avail) { BankIds.RemoveAt(bankIndex); BankCounts.RemoveAt(bankIndex); }
             else BankCounts[bankIndex] = avail - take;
-            // Reports a short take when the bag ran out of room or less was banked than asked.
-            if (take < ask) LogRpc("Your bag is full.");
+            // Reports a short take when the bag ran out of room, not when less was banked than asked.
+            if (take < Mathf.Min(ask, avail)) LogRpc("Your bag is full.");
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void DepositBerriesRpc(ulong bankerId, int amount)
         {
             if (Throttled() || Dead.Value || BankInReach(bankerId) == null) return;
@@ -258,7 +258,7 @@ namespace GrandLine
             LogRpc($"You bank {take:N0} berries.");
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void WithdrawBerriesRpc(ulong bankerId, int amount)
         {
             if (Throttled() || Dead.Value || BankInReach(bankerId) == null) return;

@@ -189,19 +189,19 @@ namespace GrandLine
 
         static TradeManager Trades => GameBootstrap.Instance != null ? GameBootstrap.Instance.Trades : null;
 
-        [Rpc(SendTo.Server)] public void TradeOfferRpc(int inventoryIndex)
+        [Rpc(SendTo.Server, RequireOwnership = true)] public void TradeOfferRpc(int inventoryIndex)
         { if (Throttled()) return; Trades?.Offer(this, inventoryIndex); }
 
-        [Rpc(SendTo.Server)] public void TradeWithdrawRpc(int offerIndex)
+        [Rpc(SendTo.Server, RequireOwnership = true)] public void TradeWithdrawRpc(int offerIndex)
         { if (Throttled()) return; Trades?.Withdraw(this, offerIndex); }
 
-        [Rpc(SendTo.Server)] public void TradeBerriesRpc(int amount)
+        [Rpc(SendTo.Server, RequireOwnership = true)] public void TradeBerriesRpc(int amount)
         { if (Throttled()) return; Trades?.SetBerries(this, amount); }
 
-        [Rpc(SendTo.Server)] public void TradeAcceptRpc()
+        [Rpc(SendTo.Server, RequireOwnership = true)] public void TradeAcceptRpc()
         { if (Throttled()) return; Trades?.Accept(this); }
 
-        [Rpc(SendTo.Server)] public void TradeCancelRpc()
+        [Rpc(SendTo.Server, RequireOwnership = true)] public void TradeCancelRpc()
         { if (Throttled()) return; Trades?.Cancel(this); }
 
         public void TradeUpdate(string other, List<int> mine, int myBerries, bool myAccept,

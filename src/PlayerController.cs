@@ -211,7 +211,7 @@ namespace GrandLine
         // ---- firemaking: lighting a fire, server side -------------------
 
         /// <summary>Firemaking: start lighting the logs in a bag slot.</summary>
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void LightRpc(int bagIndex)
         {
             // Holding covers the bag index sent by the client, so a bad slot is refused before
@@ -338,7 +338,7 @@ namespace GrandLine
                 HudController.Instance.OpenSmithing(Find<SmithingStation>(stationId));
         }
 
-        [Rpc(SendTo.Server)]
+        [Rpc(SendTo.Server, RequireOwnership = true)]
         public void SmithRpc(ulong stationId, int recipe, int count)
         {
             if (Throttled() || Dead.Value) return;

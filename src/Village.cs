@@ -70,7 +70,7 @@ namespace GrandLine
 
         /// <summary>The point just inside a shop plot's front wall, where the shopkeeper stands.</summary>
         public static Vector3 Counter(IslandDef island, Plot plot)
-            => At(island, plot, new Vector3(0, 0, -plot.D / 2 + 1.6f));
+            => At(island, plot, new Vector3(0, 0, plot.D / 2 - 1.6f));
 
         /// <summary>
         /// Returns the first plot of the kind, so for House it is always the first house. An

@@ -58,6 +58,11 @@ namespace GrandLine.Tests
             Assert.Equal("Too many wrong passwords for \"Nami\". Try again in a minute.", Pirates.Refusal(Pirates.Join("Nami", "oranges1", create: false)));
             Engine.Run(61f, 1f); // a minute in long frames
             Assert.Null(Pirates.Refusal(Pirates.Join("Nami", "oranges1", create: false)));
+
+            // Guesses sent as a new account are checked against the saved password too.
+            NetworkManager.Singleton.DisconnectClient(Pirates.IdOf("Nami"));
+            for (int i = 0; i < 5; i++) Assert.StartsWith("\"Nami\" is taken.", Pirates.Refusal(Pirates.Join("Nami", "lemons11")));
+            Assert.StartsWith("Too many wrong passwords", Pirates.Refusal(Pirates.Join("Nami", "oranges1", create: false)));
         }
     }
 

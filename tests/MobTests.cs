@@ -47,6 +47,20 @@ namespace GrandLine.Tests
         }
 
         [Fact]
+        public void TheMendHealsWhileAFarMobIsTargeted()
+        {
+            var zoro = Host(30, 0, null, null, "-admin", "Zoro");
+            Pirates.Say(zoro, "/crew sanji");
+            zoro.Attack(Object.FindObjectsByType<Mob>(FindObjectsSortMode.None).Where(m => m.IsAlive).OrderBy(m => Vector3.Distance(m.transform.position, zoro.transform.position)).First());
+            zoro.Hp.Value = 1;
+
+            zoro.UseAbilityRpc(4);
+            Scene.Run(3f);
+
+            Assert.True(Pirates.Shown("Hearty Meal. +"));
+        }
+
+        [Fact]
         public void ABossGrantsItsFlagToItsKillerAndDropsItsLoot()
         {
             var zoro = Host(40, 0, null, null, "-boss", "-boss-delay", "5", "-autofight");

@@ -42,6 +42,14 @@ namespace GrandLine.Tests
             Pirates.Say(usopp, "/leave");
             Assert.True(Pirates.Shown("The party breaks up."));
             Assert.Equal("", nami.PartyOf.Value.ToString());
+
+            // An invite is no good to one who has since found a party.
+            Pirates.Say(zoro, "/invite Nami");
+            Pirates.Say(nami, "/invite Usopp");
+            Pirates.Say(usopp, "/join Nami");
+            Pirates.Say(nami, "/join Zoro");
+            Assert.True(Pirates.Shown("You already sail with someone."));
+            Assert.False(GameBootstrap.Instance.Parties.InParty(zoro.OwnerClientId));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UIElements;
 using Xunit;
 
 namespace GrandLine.Tests
@@ -33,6 +34,13 @@ namespace GrandLine.Tests
             var me = Play(Counter(Village.Kind.Store), new CharacterData { Berries = 100 }, "-shop", "-buy", "56", "-buy-delay", "2");
             Scene.RunUntil(() => me.CountInBag(56) == 1, 10f);
             Assert.Equal(80, me.Berries.Value);
+            // The shopkeeper stands just inside the doorway, on the side facing the square.
+            var store = Village.Find(Village.Kind.Store);
+            Vector3 shop = me.Nearest<ShopNpc>().transform.position;
+            Assert.True(Vector3.Distance(shop, Village.At(Shells, store, new Vector3(0, 0, store.D / 2))) < Vector3.Distance(shop, Village.At(Shells, store, new Vector3(0, 0, -store.D / 2))));
+            // Her name plate is not a player's.
+            var plate = HudController.Instance.GetComponent<UIDocument>().rootVisualElement.Query<Label>(className: "plate-name").Where(l => l.text == "Shopkeeper").First();
+            Assert.False(plate.ClassListContains("player"));
         }
 
         [Fact]

@@ -106,6 +106,8 @@ namespace Unity.Netcode
     public class RpcAttribute : Attribute
     {
         public SendTo SendTo { get; }
+        /// <summary>Only the object's owner may call it. The stand-in's calls carry no sender, so nothing checks it here.</summary>
+        public bool RequireOwnership;
         public RpcAttribute(SendTo target) { SendTo = target; }
     }
 }
