@@ -361,7 +361,8 @@ namespace GrandLine
                     _failures[key] = misses >= MaxFailures
                         ? (0, Time.realtimeSinceStartup + LockoutSeconds)
                         : (misses, 0f);
-                    RejectPending(response, verdict == Verdict.Taken ? $"\"{name}\" is taken. Pick another name, or log in if it's yours." : "Wrong password.");
+                    if (verdict == Verdict.Taken) goto case Verdict.Taken;   // counted, and answered as taken
+                    RejectPending(response, "Wrong password.");
                     return;
 
                 case Verdict.Taken:

@@ -51,7 +51,7 @@ namespace GrandLine.Tests
         {
             var zoro = Host(30, 0, null, null, "-admin", "Zoro");
             Pirates.Say(zoro, "/crew sanji");
-            zoro.Attack(Object.FindObjectsByType<Mob>(FindObjectsSortMode.None).Where(m => m.IsAlive).OrderBy(m => Vector3.Distance(m.transform.position, zoro.transform.position)).First());
+            zoro.Attack(zoro.Nearest<Mob>());
             zoro.Hp.Value = 1;
 
             zoro.UseAbilityRpc(4);
