@@ -43,7 +43,7 @@ namespace GrandLine
         int PlateHp { get; }
         int PlateMaxHp { get; }
         bool PlateDead { get; }
-        bool PlateIsPlayer { get; }  // shows the cornermost star
+        bool PlateIsPlayer { get; }  // styles the plate as a player's, not an enemy's
         string PlateBubble { get; }  // "" → no speech bubble
     }
     public enum ObstacleKind : byte { Log, Net, Beam, Pipe, Rope, Wall }

@@ -29,7 +29,7 @@ namespace GrandLine
         /// <para>
         /// The server and the owner keep separate opinions about where a player is.
         /// The server owns position — authoritative second, set in
-        /// <see cref="ServerRespawn"/> and <see cref="TryTravel"/>. The owner's own
+        /// <see cref="Respawn"/> and <see cref="SailTo"/>. The owner's own
         /// <see cref="NetworkTransform"/> then corrects them toward it. Whatever the
         /// server believes, the owner believes five metres later.
         /// </para>
@@ -105,20 +105,20 @@ namespace GrandLine
             new NetworkVariable<int>(0, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
         public NetworkVariable<int> Berries =
             new NetworkVariable<int>(0, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
-        // bw8 — who you have ambushed. 0 is "nobody"; server-written because only the server
-        // knows whether a candidate fell inside ambush range.
+        // The mob you are attacking. 0 is "nobody"; server-written because only the server
+        // decides what you may attack.
         public NetworkVariable<ulong> TargetId =
             new NetworkVariable<ulong>(0, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
         /// <summary>The party you belong to — empty means none.</summary>
         public NetworkVariable<FixedString32Bytes> PartyOf = new NetworkVariable<FixedString32Bytes>(
             default, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
 
-        // 24 slots. Only the owner reads the networked copy, for the UI; only the
+        // Items.BagSize slots. Only the owner reads the networked copy, for the UI; only the
         // server writes.
         public NetworkList<int> Inventory = new NetworkList<int>(
             null, NetworkVariableReadPermission.Owner, NetworkVariableWritePermission.Server);
 
-        // The bank (ws14) — the persistent side of the Inventory, as parallel lists of
+        // The bank — the persistent side of the Inventory, as parallel lists of
         // item ids and counts. Network copies purely so the owner can build the screen
         // from them; only the server writes.
         public NetworkList<int> BankIds = new NetworkList<int>(
@@ -141,8 +141,7 @@ namespace GrandLine
             null, NetworkVariableReadPermission.Owner, NetworkVariableWritePermission.Server);
         /// <summary>What you are wearing, by slot.</summary>
         public NetworkList<int> Equipment = new();
-        /// <summary>Your quest: one at a time (RS3-style). Start ONLY on the server,
-        /// via <see cref="Quests.Start"/>.</summary>
+        /// <summary>Your quest: one at a time (RS3-style). Started ONLY on the server.</summary>
         public NetworkVariable<FixedString32Bytes> QuestId = new(
             default, NetworkVariableReadPermission.Owner, NetworkVariableWritePermission.Server);
         /// <summary>
@@ -157,7 +156,7 @@ namespace GrandLine
         public NetworkVariable<int> Bounty = new(
             0, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
 
-        /// <summary>The open contract (ws11): who, how many, done so far — the owner's alone.</summary>
+        /// <summary>The open contract: who, how many, done so far — the owner's alone.</summary>
         public NetworkVariable<FixedString32Bytes> ContractTarget = new(
             default, NetworkVariableReadPermission.Owner, NetworkVariableWritePermission.Server);
         /// <summary>
@@ -173,13 +172,13 @@ namespace GrandLine
         /// <summary>The toggle — stays on when you click somewhere.</summary>
         public NetworkVariable<bool> Running = new NetworkVariable<bool>(
             false, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
-        /// <summary>0–100 (RS3). Drains while running, recovers walking — see PlayerMotor.cs.</summary>
+        /// <summary>0–100 (RS3). Drains while running, recovers walking — see <see cref="UpdateRun"/>.</summary>
         public NetworkVariable<byte> RunEnergy = new NetworkVariable<byte>(
             100, NetworkVariableReadPermission.Owner, NetworkVariableWritePermission.Server);
 
         /// <summary>What you are doing, as a verb — <see cref="Activity"/>.
         /// Written by whichever server path owns the verb, and cleared with
-        /// <see cref="Motion.StopMoving"/>. See "Lessons learned" in getting-familiar-with-rs3.md.</summary>
+        /// <see cref="StopWork"/>.</summary>
         public NetworkVariable<Activity> CurrentActivity = new NetworkVariable<Activity>(
             Activity.None, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Server);
 
@@ -214,10 +213,9 @@ namespace GrandLine
         private static readonly List<RaycastHit> HitBuffer = new List<RaycastHit>(16);
 
         /// <summary>
-        /// The island the ship unloads you onto next (ws4). <c>-1</c> on any other
-        /// boot, which is what keeps <see cref="ServerRespawn"/> on the spawn point
-        /// the editor placed on Mainland. Static like <see cref="Player.PendingTravel"/>
-        /// because both live on objects that only exist once the scene is up.
+        /// The island the ship unloads you onto next, picked by <see cref="SailFromNearest{T}"/>
+        /// before you reach the dock; <see cref="OpenChartRpc"/> sails there instead of opening
+        /// the chart. <c>-1</c> when none is picked.
         /// </summary>
         public static int PendingSail = -1;
 

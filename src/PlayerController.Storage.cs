@@ -24,7 +24,7 @@ namespace GrandLine
             InteractNearest<T>();
         }
 
-        // --- Hold (§7.4, client POST §11 cut 13) -------------------------------------------
+        // --- Hold ---------------------------------------------------------------------------
         //
         // Below-decks: a second inventory, interacted with on the ship.
 
@@ -49,7 +49,7 @@ namespace GrandLine
         {
             if (Throttled() || Dead.Value || !Holding(inventoryIndex) || HoldInReach(shipId) == null) return;
             // The hold holds at most 60 items, one per entry.
-            if (Hold.Count >= 60)
+            if (Hold.Count >= Items.HoldSize)
             {
                 LogRpc("The hold is full.");
                 return;
@@ -64,7 +64,7 @@ namespace GrandLine
             if (Throttled() || Dead.Value || HoldInReach(shipId) == null) return;
             int stowed = 0;
             // Stops as soon as the hold reaches 60, leaving the rest of the bag as it was.
-            for (int i = 0; i < Inventory.Count && Hold.Count < 60; i++)
+            for (int i = 0; i < Inventory.Count && Hold.Count < Items.HoldSize; i++)
                 if (Inventory[i] > 0) { Hold.Add(Inventory[i]); Inventory[i] = 0; stowed++; }
             // Anything still in the bag after stowing means the hold filled up.
             LogRpc(BagCount > 0
@@ -94,7 +94,7 @@ namespace GrandLine
             if (Hold.Count > 0) LogRpc("Your bag is full.");
         }
 
-        // --- Shops (§7.4, client POST §11 cut 11) -------------------------------------------
+        // --- Shops --------------------------------------------------------------------------
 
         /// <summary>The shop, if you stand close enough to its counter.</summary>
         ShopNpc ShopInReach(ulong shopId)
@@ -147,7 +147,7 @@ namespace GrandLine
             LogRpc($"You sell the {def.Name} for {price} berries.");
         }
 
-        // --- Banker (§7.4): the long-term storage, at the end of your dock -------------------
+        // --- Banker: the long-term storage, at the end of your dock -------------------
 
         /// <summary>Tells the owning client to open the bank window for this banker.</summary>
         public void OpenBank(BankerNpc banker) => OpenBankRpc(banker.NetworkObjectId);
@@ -180,7 +180,7 @@ namespace GrandLine
             // instead of wrapping negative.
             if (i >= 0) { BankCounts[i] = (int)Math.Min((long)BankCounts[i] + count, int.MaxValue); return true; }
             // The cap of 400 applies only to new kinds of item; existing entries can always grow.
-            if (BankIds.Count >= 400) return false;
+            if (BankIds.Count >= Items.BankSize) return false;
             BankIds.Add(itemId);
             BankCounts.Add(count);
             return true;
@@ -191,8 +191,8 @@ namespace GrandLine
         {
             if (Throttled() || Dead.Value || !Holding(bagIndex) || BankInReach(bankerId) == null) return;
             int itemId = Inventory[bagIndex];
-            // A count of zero or less becomes 28, enough to take every matching slot.
-            int left = count <= 0 ? 28 : count;   // 0 asks for everything of the sort
+            // A count of zero or less becomes Items.BagSize, enough to take every matching slot.
+            int left = count <= 0 ? Items.BagSize : count;   // 0 asks for everything of the sort
             // Pass 0 banks only the clicked slot, so that slot goes first; pass 1 sweeps the rest
             // of the bag for the same item until the asked count runs out.
             for (int pass = 0; pass < 2 && left > 0; pass++)
@@ -272,7 +272,7 @@ namespace GrandLine
             LogRpc($"You take out {take:N0} berries.");
         }
 
-        // --- Ground items (§7.2, client POST §11 cut 6) ------------------------------------
+        // --- Ground items -------------------------------------------------------------------
 
         /// <summary>Put a dropped item into the bag; false when it's unknown or the bag is full.</summary>
         public bool TryPickUp(int itemId)

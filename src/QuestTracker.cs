@@ -30,7 +30,7 @@ namespace GrandLine
                         }
                     }
                     // The first NPC found is taken, not the nearest, and FindObjectsByType with
-                    // SortMode.None gives no fixed order.
+                    // FindObjectsSortMode.None gives no fixed order.
                     foreach (FlagNpc npc in Object.FindObjectsByType<FlagNpc>(FindObjectsSortMode.None))
                     {
                         if (npc.GrantsFlag == quest.Target)
@@ -149,7 +149,7 @@ namespace GrandLine
         {
             get
             {
-                float perKill = CombatMath.XpToNext(Level);
+                float toNextLevel = CombatMath.XpToNext(Level);
                 float frac;
                 switch (Objective)
                 {
@@ -170,7 +170,7 @@ namespace GrandLine
                 }
 
                 // For example, if XpToNext(Level) is 200, a kill quest gives 200 × 0.17 = 34.
-                return Mathf.RoundToInt(perKill * frac);
+                return Mathf.RoundToInt(toNextLevel * frac);
             }
         }
     }

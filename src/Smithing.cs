@@ -62,7 +62,7 @@ namespace GrandLine
             => r.Success >= 1f ? 1f : Mathf.Clamp01(r.Success + (level - r.Level) * 0.025f);
     }
 
-    /// <summary>A forge or furnace — anything that spends a Continuous shift working. A furnace
+    /// <summary>A forge or furnace — anything that spends a shift working. A furnace
     /// smelts ore into bars; an anvil works bars into parts.</summary>
     public class SmithingStation : WorkSpot
     {

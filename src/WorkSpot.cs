@@ -3,9 +3,9 @@ using UnityEngine;
 
 namespace GrandLine
 {
-    /// <summary>A place a player stands and works through a Continuous shift — woodcutting,
-    /// mining, fishing, cooking, smithing. Shared so that moving aside, breaking off, the
-    /// jobs board and the server's loop all treat them the same.</summary>
+    /// <summary>A place a player stands and works through a shift — woodcutting,
+    /// mining, fishing, cooking, smithing. Shared so that moving aside, breaking off and the
+    /// server's loop all treat them the same.</summary>
     public abstract class WorkSpot : Interactable
     {
         public abstract Activity Kind { get; }
