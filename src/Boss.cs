@@ -56,28 +56,28 @@ namespace GrandLine
         }
 
         /// <summary>The wax a blow of this size would take off.</summary>
-        private int WaxTaken(int amount, bool bypass) => Mathf.Min(Wax.Value, amount * (bypass ? WaxMelt : 1));
+        private int WaxTaken(int amount, bool ability) => Mathf.Min(Wax.Value, amount * (ability ? WaxMelt : 1));
 
-        public override int PreviewDamage(int amount, bool bypass = false)
+        public override int PreviewDamage(int amount, bool ability = false)
         {
-            amount = base.PreviewDamage(amount, bypass);
+            amount = base.PreviewDamage(amount, ability);
             switch (Rule)
             {
                 case BossRule.Guarded: return Guarded() ? 0 : amount;
                 case BossRule.Armoured: return amount / 2;
-                case BossRule.Smoke: return bypass ? amount : 0;
+                case BossRule.Smoke: return ability ? amount : 0;
                 // What the wax doesn't stop: 10 wax takes all of a plain 7, and stops 4 of a special's 7.
-                case BossRule.Wax: return amount - Mathf.CeilToInt(WaxTaken(amount, bypass) / (float)(bypass ? WaxMelt : 1));
+                case BossRule.Wax: return amount - Mathf.CeilToInt(WaxTaken(amount, ability) / (float)(ability ? WaxMelt : 1));
                 default: return amount;
             }
         }
 
-        protected override int Absorb(int amount, bool bypass)
+        protected override int Absorb(int amount, bool ability)
         {
-            int landed = PreviewDamage(amount, bypass);
+            int landed = PreviewDamage(amount, ability);
             if (Rule == BossRule.Wax)
             {
-                Wax.Value -= WaxTaken(base.PreviewDamage(amount, bypass), bypass);
+                Wax.Value -= WaxTaken(base.PreviewDamage(amount, ability), ability);
                 _lastHit = Time.time;
             }
             return landed;

@@ -310,7 +310,7 @@ namespace GrandLine
             Xp.Value += amount;
             // Loops so that one large award can raise several levels at once. The level is capped
             // at 99.
-            while (Level.Value < 99 && Xp.Value >= CombatMath.XpForLevel(Level.Value + 1))
+            while (Level.Value < CombatMath.MaxLevel && Xp.Value >= CombatMath.XpForLevel(Level.Value + 1))
             {
                 Level.Value++;
                 // Carries the definition's bonus HP forward. The bonus is whatever MaxHp held

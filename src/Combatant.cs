@@ -375,13 +375,13 @@ namespace GrandLine
             Group("tact", _holdR, g =>  // a long bar with a ball at each end for a baton
             {
                 g.localPosition = new Vector3(0f, -0.62f, 0.02f);
-                var gold = FxMat(new Color(0.3f, 0.52f, 0.95f));
-                Bit(PrimitiveType.Cylinder, g, new Vector3(0f, -0.08f, 0f), new Vector3(0.06f, 0.42f, 0.06f), gold);
-                Bit(PrimitiveType.Sphere, g, new Vector3(0f, -0.5f, 0f), Vector3.one * 0.1f, gold);
-                Bit(PrimitiveType.Sphere, g, new Vector3(0f, 0.34f, 0f), Vector3.one * 0.1f, gold);
+                var blue = FxMat(new Color(0.3f, 0.52f, 0.95f));
+                Bit(PrimitiveType.Cylinder, g, new Vector3(0f, -0.08f, 0f), new Vector3(0.06f, 0.42f, 0.06f), blue);
+                Bit(PrimitiveType.Sphere, g, new Vector3(0f, -0.5f, 0f), Vector3.one * 0.1f, blue);
+                Bit(PrimitiveType.Sphere, g, new Vector3(0f, 0.34f, 0f), Vector3.one * 0.1f, blue);
             });
 
-            AimFrom(ShoulderR, local, out var pitch, out var yaw, out var reach);
+            AimFrom(ShoulderR, local, out var pitch, out var yaw, out _);
 
             if (t < 0.3f)          // raised, then spun overhead
             {
@@ -477,8 +477,8 @@ namespace GrandLine
                 Bit(PrimitiveType.Cube, g, new Vector3(0.06f, -0.3f, 0f), new Vector3(0.035f, 0.17f, 0.035f), wood).localRotation = Quaternion.Euler(0f, 0f, 22f);
             });
 
-            AimFrom(ShoulderL, local, out var lPitch, out var lYaw, out var lReach);
-            AimFrom(ShoulderR, local, out var rPitch, out var rYaw, out var rReach);
+            AimFrom(ShoulderL, local, out var lPitch, out var lYaw, out _);
+            AimFrom(ShoulderR, local, out var rPitch, out var rYaw, out _);
 
             const float raise = 0.25f;
             // The left arm's aim fades in over the first quarter of the move and out over the last
@@ -992,7 +992,7 @@ namespace GrandLine
             // The key includes the beat count, so each swing's sound is a separate cue that fires
             // once.
             if (Cue("clang" + beat, t, 0.55f + 0.15f)) AudioFx.Play(Sfx.Hit, at, 0.3f);
-            Chips("sparks", t, 0.55f + 0.15f, 0.2f, at, new Color(1f, 0.85f, 0.4f), 0.05f, ChopSeconds, 5f);
+            Chips("sparks", t, 0.55f + 0.15f, 0.2f, at, new Color(1f, 0.85f, 0.4f), 0.05f, 1.2f, 5f);
 
             Gotten(at);
         }
@@ -1022,12 +1022,12 @@ namespace GrandLine
                 new Color(1f, 0.8f, 0.3f), 0.05f, 0.5f, 5f);
 
             var smoke = FxMat(new Color(0.75f, 0.75f, 0.74f));
-            float h = Time.time - _workStart;
+            float elapsed = Time.time - _workStart;
             for (int i = 0; i < 3; i++)
             {
                 var g = Fx("wisp" + i, PrimitiveType.Sphere, smoke);
                 // The smoke wisps show only after 1.2 seconds of firemaking.
-                g.SetActive(h > 1.2f);
+                g.SetActive(elapsed > 1.2f);
                 float t = Mathf.Repeat(Time.time / 1.6f + i / 3f, 1f);
                 g.transform.position = at + new Vector3(Mathf.Sin(t * 5f + i) * 0.1f, 0.2f + t * 1.2f, 0f);
                 g.transform.localScale = Vector3.one * 0.18f * Mathf.Sin(t * Mathf.PI);
@@ -1082,7 +1082,7 @@ namespace GrandLine
             var at = StrikePoint(1.1f);
             if (Cue("chop" + beat, t, 0.45f + 0.13f)) AudioFx.Play(Sfx.Hit, at, 0.35f);
             Chips("chips", t, 0.45f + 0.13f, 0.3f, at,
-                _workSpot != null ? ItemLooks.Wood : ItemLooks.Wood, 0.09f, ChopSeconds);
+                ItemLooks.Wood, 0.09f, 1.2f);
             Gotten(at);
         }
 
@@ -1102,7 +1102,7 @@ namespace GrandLine
             if (Cue("pick" + beat, t, 0.45f + 0.12f)) AudioFx.Play(Sfx.Hit, at, 0.35f);
             // Larger than woodcutting's, with a little grit from the face.
             Chips("sparks", t, 0.45f + 0.12f, 0.22f, at, new Color(1f, 0.85f, 0.4f), 0.06f, 1.6f, 4f);
-            Chips("grit", t, 0.45f + 0.12f, 0.3f, at, new Color(0.5f, 0.48f, 0.45f), 0.08f, GetSeconds, 0f);
+            Chips("grit", t, 0.45f + 0.12f, 0.3f, at, new Color(0.5f, 0.48f, 0.45f), 0.08f, 0.9f, 0f);
             Gotten(at);
         }
 
@@ -1135,7 +1135,7 @@ namespace GrandLine
         {
             // The item rises over the 0.9 seconds after each beat. Outside that window every "got"
             // group is hidden.
-            float h = (Time.time - _beatStart) / 0.9f;
+            float h = (Time.time - _beatStart) / GetSeconds;
             if (!(h >= 0f && h < 1f)) { HideFx("got"); return; }
             // There is one group per item id, so each item keeps its own model once built.
             var item = Group("got" + _beatItem, null, g =>
@@ -1170,17 +1170,16 @@ namespace GrandLine
 
             var tip = rod.TransformPoint(new Vector3(0f, 0f, 2f));                 // the end of the rod
             var spot = _workSpot != null ? _workSpot.position : transform.position + transform.forward * 3.5f;
-            var seen = transform.position - spot; seen.y = 0f;
+            var toward = transform.position - spot; toward.y = 0f;
             // The bob sits 0.4 back toward the character from the spot and 0.1 below it, bobbing
             // 0.035 either way.
-            var bob = spot + seen.normalized * 0.4f + Vector3.up * (-0.1f + Mathf.Sin(Time.time * 2.4f) * 0.035f);
+            var bob = spot + toward.normalized * 0.4f + Vector3.up * (-0.1f + Mathf.Sin(Time.time * 2.4f) * 0.035f);
 
-            const float cast = 1.1f;
             // The cast plays once, over the first 1.1 seconds of fishing, and takes priority over
             // any beat.
-            var k = (Time.time - _workStart) / cast;
+            var k = (Time.time - _workStart) / CastSeconds;
             float h = (Time.time - _beatStart) / CatchSeconds;   // the landing beat, once there is one
-            float sway = -55f + Mathf.Sin(Time.time * CatchSeconds) * 3f;   // the rod's own play, through every phase
+            float sway = -55f + Mathf.Sin(Time.time * 1.3f) * 3f;   // the rod's own play, through every phase
 
             Vector3 floatAt = bob;
             bool wiggle = true;
@@ -1202,7 +1201,7 @@ namespace GrandLine
                 // The catch rises from the spot along the line, off to the side and above the hand.
                 if (Cue("beat-sound", h, 0.02f)) AudioFx.Play(Sfx.Splash, spot, 0.6f);
 
-                var catchLook = Group("catch" + _beatItem, null, g => { var def = Items.Get(_beatItem); var mat = FxMat(Color.white); if (def != null) ItemModels.Build(def, g, mat).localScale = Vector3.one * 1.1f; }, true);
+                var catchLook = Group("catch" + _beatItem, null, g => { var def = Items.Get(_beatItem); if (def != null) ItemModels.Build(def, g, FxMat(Color.white)).localScale = Vector3.one * 1.1f; }, true);
                 float arc = Mathf.Clamp01((h - 0.12f) / 0.7f);
                 var rest = transform.position + transform.forward * 0.9f + transform.right * 0.5f + Vector3.up * 0.9f;
                 var at = Vector3.Lerp(bob, rest, Smooth(arc)) + Vector3.up * Mathf.Sin(arc * Mathf.PI) * 1.6f;
@@ -1349,11 +1348,11 @@ namespace GrandLine
             if (d.sqrMagnitude > 1e-3f) transform.rotation = Quaternion.LookRotation(d);
         }
 
-        protected virtual void OnDeadChanged(bool _, bool dead)
+        protected virtual void OnDeadChanged(bool wasDead, bool dead)
         {
             // The sound needs a real false-to-true change on a spawned object. A replayed or
             // initial value of true stays silent.
-            if (dead && !_ && IsSpawned) AudioFx.Play(Sfx.Death, transform.position, 0.8f);    // just at the moment it falls
+            if (dead && !wasDead && IsSpawned) AudioFx.Play(Sfx.Death, transform.position, 0.8f);    // just at the moment it falls
             if (dead) EndSpecial();
             if (body == null) return;
             // Lie down on death, stand up on respawn.
@@ -1617,14 +1616,14 @@ namespace GrandLine
             if (_stretchParts.Count == 0 || Mathf.Approximately(k, _stretch)) return;
             _stretch = k;
             // The distance from the shoulder to the hold is the pivot for parts inside the hold.
-            const float Here = 0.29f;     // from the shoulder to the hold
+            const float ShoulderToHold = 0.29f;
             foreach (var (t, pos, scale, inHold, stretches) in _stretchParts)
             {
                 if (t == null) continue;
                 // Parts inside the hold are scaled from the hold's own origin, which sits 0.29
                 // below the shoulder. For example, with k = 2, a hold part at y = -0.33 goes to
                 // (-0.33 + 0.29) * 2 - 0.29 = -0.37, and an arm part at y = -0.3 goes to -0.6.
-                float y = inHold ? (pos.y + Here) * k - Here : pos.y * k;
+                float y = inHold ? (pos.y + ShoulderToHold) * k - ShoulderToHold : pos.y * k;
                 t.localPosition = new Vector3(pos.x, y, pos.z);
                 if (stretches) t.localScale = new Vector3(scale.x, scale.y * k, scale.z);
             }
@@ -1741,8 +1740,8 @@ namespace GrandLine
                 _poseLogged = true;
                 Transform weapon = null;
                 foreach (Transform c in _holdR) if (c.name.StartsWith("Held:")) weapon = c;
-                string aim = spec >= 0f ? _special.ToString() : style.ToString();
-                Debug.Log($"[Pose] {aim} arm={transform.InverseTransformDirection(-_armR.up):F2}" +
+                string label = spec >= 0f ? _special.ToString() : style.ToString();
+                Debug.Log($"[Pose] {label} arm={transform.InverseTransformDirection(-_armR.up):F2}" +
                           $" stretch={_stretch:0.0} lunge={p.Lunge:0.0}" +
                           (weapon != null ? $" weapon={transform.InverseTransformDirection(weapon.forward):F2}" : ""));
             }

@@ -89,8 +89,8 @@ namespace GrandLine
             else if (GameArgs.Has("-client"))
             {
                 string address = GameArgs.Get("-client", "127.0.0.1");
-                bool headless = GameArgs.Has("-check-updates");
-                if (headless) Login(address, port, name, password, create);
+                bool checkUpdates = GameArgs.Has("-check-updates");
+                if (checkUpdates) Login(address, port, name, password, create);
                 else Connect(address, port, name, password, create);
             }
             else if (GameArgs.Has("-updated"))
@@ -120,7 +120,7 @@ namespace GrandLine
 
         void OnApplicationQuit()
         {
-            // Quit shuts the server down with SaveEverything=false, so save
+            // Quit shuts the NetworkManager down, which drops the clients, so save
             // here while the connected clients are still around to read.
             if (_net != null && _net.IsServer) SaveAll();
         }
@@ -678,7 +678,7 @@ namespace GrandLine
                 steps.Add((GameArgs.GetFloat("-dropall-delay", 6f), () => { if (PlayerController.Local != null) PlayerController.Local.DropEverything(); }));
 
             // Drives the real HUD menu path, not just the server: the menu's shape
-            // is the whole point of the polish step, and only a popup proves it.
+            // is what is tried here, and only a popup proves it.
             if (GameArgs.Has("-worldmenu"))
             {
                 string kind = GameArgs.Get("-worldmenu", "mob");
@@ -752,10 +752,10 @@ namespace GrandLine
                 steps.Add((GameArgs.GetFloat("-visit-delay", 4f), () => { if (PlayerController.Local != null) PlayerController.Local.VisitNearest(who); }));
             }
 
-            // Start the nearest course's challenge, without needing the ground
+            // Start the first course's challenge, without needing the ground
             // pad to actually cover its body, which depends on where it spawned.
             if (GameArgs.Has("-course"))
-                steps.Add((GameArgs.GetFloat("-course-delay", 4f), () => { if (PlayerController.Local != null) PlayerController.Local.StartNearestCourse(); }));
+                steps.Add((GameArgs.GetFloat("-course-delay", 4f), () => { if (PlayerController.Local != null) PlayerController.Local.StartFirstCourse(); }));
 
             if (GameArgs.Has("-smith"))
             {
@@ -845,7 +845,7 @@ namespace GrandLine
             switch (outcome)
             {
                 case Updater.Outcome.Installing:
-                    Application.Quit(); // the batch waits for us to exit, then relaunches as the update
+                    Application.Quit(); // the update script waits for us to exit, then relaunches as the update
                     break;
                 case Updater.Outcome.Failed:
                     Debug.Log($"[Updater] Not updated: {problem}");

@@ -140,14 +140,14 @@ namespace GrandLine
         }
 
         /// <summary>What a blow of this size would take off, without taking it.</summary>
-        public override int PreviewDamage(int amount, bool bypass = false) =>
+        public override int PreviewDamage(int amount, bool ability = false) =>
             Exposed ? Mathf.RoundToInt(amount * ExposedScale) : amount;
 
         /// <summary>Server: the blow lands; whoever struck it becomes its quarry if it had none.</summary>
-        public override void TakeDamage(int amount, Combatant from, bool bypass = false)
+        public override void TakeDamage(int amount, Combatant from, bool ability = false)
         {
             if (!IsServer || Dead.Value) return;
-            int landed = Mathf.Clamp(Absorb(amount, bypass), 0, Hp.Value);
+            int landed = Mathf.Clamp(Absorb(amount, ability), 0, Hp.Value);
             Hp.Value -= landed;
             ShowHitRpc(landed);
             if (Target == null && from != null && from.IsAlive) Target = from;
@@ -155,7 +155,7 @@ namespace GrandLine
         }
 
         /// <summary>Server: what actually lands of a blow, spending whatever it spends.</summary>
-        protected virtual int Absorb(int amount, bool bypass) => PreviewDamage(amount, bypass);
+        protected virtual int Absorb(int amount, bool ability) => PreviewDamage(amount, ability);
 
         /// <summary>Server: down, the killer's player paid (shared with the party), the drops
         /// rolled, and back to life after RespawnSeconds.</summary>

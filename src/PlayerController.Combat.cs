@@ -167,7 +167,7 @@ namespace GrandLine
             return _agent.SetDestination(destination);
         }
 
-        private static string Cap(string s) => string.IsNullOrEmpty(s) ? s : char.ToUpperInvariant(s[0]) + s.Substring(1);
+        private static string Capitalize(string s) => string.IsNullOrEmpty(s) ? s : char.ToUpperInvariant(s[0]) + s.Substring(1);
 
         private void SetTarget(Mob mob)
         {
@@ -263,13 +263,13 @@ namespace GrandLine
                         // Power scales the rolled hit, with at least 1 damage; for example a roll
                         // of 7 at Power 1.5 gives 10.5, rounded to 10.
                         int dmg = Mathf.Max(1, Mathf.RoundToInt(CombatMath.Roll(baseHit, _rng) * def.Power));
-                        int landed = target.PreviewDamage(dmg, bypass: true);
+                        int landed = target.PreviewDamage(dmg, ability: true);
                         // Zero landed on a boss that still has wax means the hit went into the
                         // wax, so the message says so instead of "for 0".
-                        LogRpc(landed == 0 && target is Boss wax && wax.Wax.Value > 0
+                        LogRpc(landed == 0 && target is Boss boss && boss.Wax.Value > 0
                             ? $"{def.Name}! It melts into {target.Described}'s wax."
                             : $"{def.Name}! You hit {target.Described} for {landed}.");
-                        target.TakeDamage(dmg, this, bypass: true);
+                        target.TakeDamage(dmg, this, ability: true);
                         break;
                     }
                 case AbilityKind.Burst:
@@ -283,7 +283,7 @@ namespace GrandLine
                         {
                             if (!m.IsAlive || Vector3.Distance(m.transform.position, mark) > def.Range) continue;
                             int dmg = Mathf.Max(1, Mathf.RoundToInt(CombatMath.Roll(baseHit, _rng) * def.Power));
-                            m.TakeDamage(dmg, this, bypass: true);
+                            m.TakeDamage(dmg, this, ability: true);
                             hit++;
                         }
                         LogRpc($"{def.Name}! The sky opens on {hit} of them.");
@@ -292,9 +292,9 @@ namespace GrandLine
                 case AbilityKind.Expose:
                     {
                         int dmg = Mathf.Max(1, Mathf.RoundToInt(CombatMath.Roll(baseHit, _rng) * def.Power));
-                        LogRpc($"{def.Name}! You hit {target.Described} for {target.PreviewDamage(dmg, bypass: true)}, and it's wide open.");
-                        target.TakeDamage(dmg, this, bypass: true);
-                        target.Expose(RpcPerSecond);
+                        LogRpc($"{def.Name}! You hit {target.Described} for {target.PreviewDamage(dmg, ability: true)}, and it's wide open.");
+                        target.TakeDamage(dmg, this, ability: true);
+                        target.Expose(10f);
                         break;
                     }
                 case AbilityKind.Mend:
@@ -341,16 +341,16 @@ namespace GrandLine
         {
             if (Throttled()) return;
             if (Dead.Value || !Holding(inventoryIndex)) return;
-            var need = Items.Get(Inventory[inventoryIndex]);
-            if (need == null || !need.Equippable) return;
-            int slot = (int)need.Slot;
+            var item = Items.Get(Inventory[inventoryIndex]);
+            if (item == null || !item.Equippable) return;
+            int slot = (int)item.Slot;
             int was = Equipment[slot];
-            Equipment[slot] = need.Id;
+            Equipment[slot] = item.Id;
             // Swaps the item with whatever was equipped; an empty slot (stored as -1) leaves an
             // empty bag slot (0) behind.
             Inventory[inventoryIndex] = was > 0 ? was : 0;
             RecalculateGear();
-            LogRpc(need.Slot == Slot.Weapon ? $"You wield the {need.Name}." : $"You put on the {need.Name}.");
+            LogRpc(item.Slot == Slot.Weapon ? $"You wield the {item.Name}." : $"You put on the {item.Name}.");
         }
 
         [Rpc(SendTo.Server, RequireOwnership = true)]
@@ -445,9 +445,9 @@ namespace GrandLine
             // opening the chart; the flag is cleared first so it fires only once.
             if (PendingSail >= 0)
             {
-                int go = PendingSail;
+                int islandIndex = PendingSail;
                 PendingSail = -1;
-                SailRpc(harbourId, go);
+                SailRpc(harbourId, islandIndex);
                 return;
             }
             if (HudController.Instance != null) HudController.Instance.OpenChart(Find<Harbour>(harbourId), fares);
@@ -462,7 +462,7 @@ namespace GrandLine
             if (harbour == null) return;
             // Chart and sail are separate RPCs, so the player may have walked away in between; the
             // dock distance is checked again here.
-            if (Vector3.Distance(transform.position, harbour.transform.position) > 7f)
+            if (Vector3.Distance(transform.position, harbour.transform.position) > Harbour.ChartRange)
             { LogRpc("You've wandered off the dock."); return; }
             var dest = Islands.All[islandIndex];
             if (dest == harbour.Here) return;

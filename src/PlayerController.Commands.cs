@@ -155,13 +155,13 @@ namespace GrandLine
         }
 
         [Rpc(SendTo.Server, RequireOwnership = true)]
-        private void InteractRpc(ulong npcId)
+        private void InteractRpc(ulong targetId)
         {
             if (Throttled()) return;
             if (OnObstacle) return;
             if (Dead.Value) return;
 
-            Interactable thing = Find<Interactable>(npcId);
+            Interactable thing = Find<Interactable>(targetId);
             if (thing == null) return;
             SetTarget(null);
             StopWork();
@@ -310,7 +310,7 @@ namespace GrandLine
             switch (words[0].ToLowerInvariant())
             {
                 case "level":
-                    Level.Value = Mathf.Clamp(n, 1, 99);
+                    Level.Value = Mathf.Clamp(n, 1, CombatMath.MaxLevel);
                     // XP is set to the threshold for the new level so that XP and level agree.
                     // Gear is recalculated before healing, so HP is filled to the new maximum.
                     Xp.Value = CombatMath.XpForLevel(Level.Value);
@@ -346,7 +346,7 @@ namespace GrandLine
                     { LogRpc("[admin] /skill NAME LEVEL"); return; }
                     // The skill level is clamped to 1..99 before it is converted to XP, the same
                     // range that "/level" uses.
-                    SkillXp[i] = Skills.XpForLevel(Mathf.Clamp(lvl, 1, 99));
+                    SkillXp[i] = Skills.XpForLevel(Mathf.Clamp(lvl, 1, Skills.MaxLevel));
                     LogRpc("[admin] " + Skills.Names[i] + " set to " + SkillLevel((Skill)i) + ".");
                     return;
                 }
@@ -392,7 +392,7 @@ namespace GrandLine
         private void ChatRpc(FixedString128Bytes text)
         {
             _bubble = text.ToString();
-            _bubbleUntil = Time.time + 6f;
+            _bubbleUntil = Time.time + BubbleSeconds;
             if (HudController.Instance != null) HudController.Instance.Chat(Name.Value.ToString(), _bubble);
         }
 
@@ -444,15 +444,13 @@ namespace GrandLine
             // RpcPerSecond.
             if (_rpcTokens >= 1f) { _rpcTokens--; return false; }
 
-            _throttled++;
+            _droppedRequests++;
             // The first message, and then one every few seconds per offender: a hostile client
             // must not be able to spam the log as a second way to hurt us.
             if (now >= _nextThrottleWarning)
             {
-                // The gap between warnings reuses RpcPerSecond as a number of seconds. Changing
-                // the request rate therefore also changes how often an offender is logged.
-                _nextThrottleWarning = now + RpcPerSecond;
-                Debug.LogWarning($"[GrandLine] {Name.Value} (client {OwnerClientId}) is over the request budget; {_throttled} dropped so far.");
+                _nextThrottleWarning = now + 10f;
+                Debug.LogWarning($"[GrandLine] {Name.Value} (client {OwnerClientId}) is over the request budget; {_droppedRequests} dropped so far.");
             }
             return true;
         }
@@ -483,7 +481,7 @@ namespace GrandLine
             if (Running.Value && moving && !Dead.Value)
             {
                 // 100 energy at 2 per second lasts 50 seconds.
-                _energy -= 2f * dt;                       // about 50 seconds of road on a full bar
+                _energy -= DrainPerSecond * dt;           // about 50 seconds of road on a full bar
                 if (_energy <= 0f) { _energy = 0f; Running.Value = false; LogRpc("You're out of run energy. Walk for a while to get it back."); }
             }
             else

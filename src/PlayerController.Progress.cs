@@ -389,7 +389,7 @@ namespace GrandLine
                 Debug.LogWarning($"[GrandLine] No crew definition for '{crewId}'");
                 return false;
             }
-            // già partiti: non tornano a chiedere di unirsi a te
+            // Those who have left don't come back asking to join you.
             if (def.HasLeft(this)) return false;
 
             // Recruits gather around the captain; they catch up over time.
@@ -403,8 +403,7 @@ namespace GrandLine
             SetTarget(null);
             _interact = null;
             StopWork();
-            var spawn = SpawnPoint(_rng, island);
-            Teleport(spawn);
+            Teleport(SpawnPoint(_rng, island));
             foreach (var crewmate in Crew)
             {
                 if (crewmate == null || !crewmate.IsSpawned) continue;
@@ -440,8 +439,8 @@ namespace GrandLine
             if (!IsServer || Dead.Value) return;
             Hp.Value = Mathf.Max(0, Hp.Value - amount);
             ShowHitRpc(amount);
-            string name = from != null ? from.Described : "something";
-            LogRpc(amount > 0 ? $"{Cap(name)} hits you for {amount}." : $"{Cap(name)} misses you.");
+            string attacker = from != null ? from.Described : "something";
+            LogRpc(amount > 0 ? $"{Capitalize(attacker)} hits you for {amount}." : $"{Capitalize(attacker)} misses you.");
             if (Hp.Value == 0) Die();
         }
 
@@ -464,7 +463,7 @@ namespace GrandLine
                 if (id == OwnerClientId) continue;
                 var mate = PartyManager.Find(id);
                 if (mate == null || !mate.IsSpawned || mate.Dead.Value) continue;
-                if (Vector3.Distance(mate.transform.position, mob.transform.position) > 40f) continue;
+                if (Vector3.Distance(mate.transform.position, mob.transform.position) > PartyManager.ShareRange) continue;
                 mate.TakeKill(mob, mob.XpReward, berries, shared: true);
             }
         }
@@ -494,7 +493,7 @@ namespace GrandLine
         {
             // Levelling is capped at 99, and the loop lets one large XP gain climb several levels
             // at once.
-            while (Level.Value < 99 && Xp.Value >= CombatMath.XpForLevel(Level.Value + 1))
+            while (Level.Value < CombatMath.MaxLevel && Xp.Value >= CombatMath.XpForLevel(Level.Value + 1))
             {
                 Level.Value++;
                 // Captain: full heal on level up
@@ -528,7 +527,7 @@ namespace GrandLine
 
         System.Collections.IEnumerator Respawn()
         {
-            yield return new WaitForSeconds(3f);
+            yield return new WaitForSeconds(RespawnSeconds);
             // The captain may despawn during the three-second wait; respawning would then touch a
             // despawned object.
             if (!IsSpawned) yield break; // captain quit while dead

@@ -68,7 +68,7 @@ namespace GrandLine
         private float _rpcLastRefill;
         private float _nextChat;
         private float _nextThrottleWarning;
-        private int _throttled;
+        private int _droppedRequests;
         public const float RunMultiplier = 1.85f;
         private const float DrainPerSecond = 2f;
         private const float RegenPerSecond = 0.6666667f;
@@ -200,7 +200,7 @@ namespace GrandLine
         }
 
         /// <summary>Owner: start on the first obstacle of a course.</summary>
-        public void StartNearestCourse()
+        public void StartFirstCourse()
         {
             if (!IsOwner) return;
             // The first course found, not the nearest one.
@@ -222,7 +222,7 @@ namespace GrandLine
             if (logs == null) { LogRpc("You can't light that."); return; }
 
             // No tinderbox, no fire.
-            if (CountInBag(70) == 0)
+            if (CountInBag(Skills.Tinderbox) == 0)
             { LogRpc("You need a tinderbox to light a fire. Shops sell them."); return; }
             if (SkillLevel(Skill.Firemaking) < logs.FireLevel)
             {
@@ -271,7 +271,7 @@ namespace GrandLine
             Resource logs = Skills.LogsFor(_fireLog);
             // Re-checked on every strike because the bag can change while lighting: the logs may
             // be dropped or used, or the other required item may be gone.
-            if (logs == null || CountInBag(_fireLog) == 0 || CountInBag(70) == 0)
+            if (logs == null || CountInBag(_fireLog) == 0 || CountInBag(Skills.Tinderbox) == 0)
             { StopWork(); return; }
 
             // A failed roll costs nothing and keeps lighting. Only success takes a log.
@@ -420,24 +420,24 @@ namespace GrandLine
                 Name.Value      = saved?.Name ?? $"Pirate {OwnerClientId}";
 
                 // Five gear slots, with -1 meaning empty. Unknown or missing ids load as empty.
-                for (int s = 0; s < 5; s++) Equipment.Add(saved != null && s < saved.Equipment.Count && Items.Get(saved.Equipment[s]) != null ? saved.Equipment[s] : -1);
+                for (int s = 0; s < Items.SlotCount; s++) Equipment.Add(saved != null && s < saved.Equipment.Count && Items.Get(saved.Equipment[s]) != null ? saved.Equipment[s] : -1);
                 // 28 bag slots, with 0 meaning empty. This is a different empty marker from gear.
-                for (int i = 0; i < 28; i++) Inventory.Add(saved != null && i < saved.Inventory.Count && Items.Get(saved.Inventory[i]) != null ? saved.Inventory[i] : 0);
+                for (int i = 0; i < Items.BagSize; i++) Inventory.Add(saved != null && i < saved.Inventory.Count && Items.Get(saved.Inventory[i]) != null ? saved.Inventory[i] : 0);
                 if (saved != null)
                 {
                     // At most 400 bank stacks. Unknown ids, non-positive counts and repeated ids
                     // are dropped, and the first stack of an id wins.
                     foreach (var k in saved.Bank)
-                        if (Items.Get(k.Id) != null && k.Count > 0 && BankIds.Count < 400 &&
+                        if (Items.Get(k.Id) != null && k.Count > 0 && BankIds.Count < Items.BankSize &&
                             BankIds.IndexOf(k.Id) < 0) { BankIds.Add(k.Id); BankCounts.Add(k.Count); }
                     // Negative saved bank berries load as 0.
                     BankBerries.Value = Mathf.Max(0, saved.BankBerries);
                 }
                 if (saved != null)
                     foreach (int id in saved.Hold)
-                        if (Items.Get(id) != null && Hold.Count < 60) Hold.Add(id);
+                        if (Items.Get(id) != null && Hold.Count < Items.HoldSize) Hold.Add(id);
                 // Seven skills. Missing entries load as 0 and negative XP is raised to 0.
-                for (int i = 0; i < 7; i++) SkillXp.Add(saved != null && i < saved.SkillXp.Count ? Mathf.Max(0, saved.SkillXp[i]) : 0);
+                for (int i = 0; i < Skills.Count; i++) SkillXp.Add(saved != null && i < saved.SkillXp.Count ? Mathf.Max(0, saved.SkillXp[i]) : 0);
                 // Gear is recalculated before Hp, because the saved Hp is clamped against MaxHp.
                 RecalculateGear();
                 // Saved Hp of zero or less, or no save at all, starts at full health.

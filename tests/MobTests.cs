@@ -170,15 +170,15 @@ namespace GrandLine.Tests
             int hp = mr3.Hp.Value;
             mr3.Wax.Value = 20;
 
-            Assert.Equal(0, mr3.PreviewDamage(5, bypass: true));
-            mr3.TakeDamage(5, zoro, bypass: true);
+            Assert.Equal(0, mr3.PreviewDamage(5, ability: true));
+            mr3.TakeDamage(5, zoro, ability: true);
             Assert.Equal((5, hp), (mr3.Wax.Value, mr3.Hp.Value));
             mr3.TakeDamage(3, zoro);
             Assert.Equal((2, hp), (mr3.Wax.Value, mr3.Hp.Value));
 
             // The last 2 wax melt under a third of a special's blow: 9 of 10 land.
-            Assert.Equal(9, mr3.PreviewDamage(10, bypass: true));
-            mr3.TakeDamage(10, zoro, bypass: true);
+            Assert.Equal(9, mr3.PreviewDamage(10, ability: true));
+            mr3.TakeDamage(10, zoro, ability: true);
             Assert.Equal((0, hp - 9), (mr3.Wax.Value, mr3.Hp.Value));
 
             Scene.Run(Boss.WaxSetsAfter + 2f);
@@ -190,7 +190,7 @@ namespace GrandLine.Tests
         {
             Host(30, 0, null, Islands.ShellsTown.Spawn);
             var smoker = BossOf("smoker");
-            Assert.Equal((0, 10), (smoker.PreviewDamage(10), smoker.PreviewDamage(10, bypass: true)));
+            Assert.Equal((0, 10), (smoker.PreviewDamage(10), smoker.PreviewDamage(10, ability: true)));
             Assert.Equal(5, BossOf("krieg").PreviewDamage(10));
 
             // Buggy can't be touched while his crew stand round him.

@@ -67,7 +67,7 @@ namespace GrandLine.Tests
             usopp.transform.position = marine.transform.position + new Vector3(PartyManager.ShareRange + 5f, 0f, 0f);
             int xp = marine.XpReward;
 
-            marine.TakeDamage(10000, zoro, bypass: true);
+            marine.TakeDamage(10000, zoro, ability: true);
 
             Assert.Equal(xp, zoro.Xp.Value);
             Assert.Equal((xp, zoro.Berries.Value), (nami.Xp.Value, nami.Berries.Value));
