@@ -33,10 +33,10 @@ namespace GrandLine
         {
             if (IsServer && IsSpawned && Time.time >= _serverEnd)
             {
-                // Item 71 is dropped where the fire stood before despawning; with no spawner
+                // Ashes are dropped where the fire stood before despawning; with no spawner
                 // present the fire just vanishes.
                 if (MobSpawner.Instance != null)
-                    MobSpawner.Instance.DropItem(71, transform.position, null);
+                    MobSpawner.Instance.DropItem(Skills.Ashes, transform.position, null);
                 NetworkObject.Despawn();
                 return;
             }

@@ -78,8 +78,7 @@ namespace GrandLine
         public override bool Begin(PlayerController player)
         {
             int tooHard;
-            Recipe recipe;
-            if (NextCookable(player, out recipe, out tooHard) < 0)
+            if (NextCookable(player, out _, out tooHard) < 0)
             {
                 player.Notify(tooHard > 0
                     ? $"You need a Cooking level of {tooHard} to cook that."
@@ -109,9 +108,9 @@ namespace GrandLine
             var cooked = Items.Get(recipe.Cooked).Name.ToLowerInvariant();
             if (_rng.NextDouble() < burnChance)
             {
-                // A burn replaces the raw food in its slot with item 37 and gives no XP.
-                player.ReplaceInBag(bagIndex, 37);
-                player.ShowWorkBeat(37);
+                // A burn replaces the raw food in its slot with burnt fish and gives no XP.
+                player.ReplaceInBag(bagIndex, Skills.BurntFish);
+                player.ShowWorkBeat(Skills.BurntFish);
                 player.Notify($"You accidentally burn the {cooked}.");
             }
             else

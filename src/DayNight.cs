@@ -50,13 +50,13 @@ namespace GrandLine
             // 0.25 = dawn. The sun's pitch follows the hour angle and is kept above the horizon.
             float h = (TimeOfDay - 0.25f) * 360f;                        // 0 dawn .. 90 noon .. 180 dusk .. 270 midnight
             // At night h is 180-360, and adding 180 puts the moon on the same sky arc as the sun.
-            float runH = h >= 0f && h <= 180f ? h : h + 180f;
-            // For example TimeOfDay 0.1 gives h = -54, then runH 126.
-            if (runH > 360f) runH -= 360f;
+            float pitch = h >= 0f && h <= 180f ? h : h + 180f;
+            // For example TimeOfDay 0.1 gives h = -54, then pitch 126.
+            if (pitch > 360f) pitch -= 360f;
             // Clamped to 12-168 degrees pitch, so the light never grazes or goes below the
             // horizon.
-            runH = Mathf.Clamp(runH, 12f, 168f);                         // never flat on the horizon
-            _sun.transform.rotation = Quaternion.Euler(runH, -28f, 0f);
+            pitch = Mathf.Clamp(pitch, 12f, 168f);                       // never flat on the horizon
+            _sun.transform.rotation = Quaternion.Euler(pitch, -28f, 0f);
 
             float sin = Mathf.Sin(h * Mathf.Deg2Rad);                    // +1 noon, -1 midnight
             // Full day from sin 0.3, full night below -0.22, eased in between.
@@ -65,8 +65,8 @@ namespace GrandLine
             _sun.color = Color.Lerp(Moon, heat, day);
 
             // Weakest (0.45) when sin is near 0 at dawn or dusk; full strength from |sin| 0.2.
-            float us = Mathf.Lerp(0.45f, 1f, Mathf.Clamp01(Mathf.Abs(sin) * 5f)); // weak through dawn/dusk
-            _sun.intensity = Mathf.Lerp(0.35f, 1.6f, day) * us;
+            float lowSun = Mathf.Lerp(0.45f, 1f, Mathf.Clamp01(Mathf.Abs(sin) * 5f)); // weak through dawn/dusk
+            _sun.intensity = Mathf.Lerp(0.35f, 1.6f, day) * lowSun;
             _sun.shadowStrength = Mathf.Lerp(0.5f, 1f, day);
 
             Color ambient = Color.Lerp(NightAmbient, DayAmbient, day);

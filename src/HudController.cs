@@ -37,7 +37,7 @@ namespace GrandLine
         private Button _run;
         private TextField _chat, _name, _password, _address;
         private PlayerController _me;
-        private GameBootstrap _game0;
+        private GameBootstrap _bootstrap;
         private bool _dirty;
         private float _nextSlow;
 
@@ -91,17 +91,17 @@ namespace GrandLine
             ushort port = GameArgs.GetPort(GameBootstrap.DefaultPort);
             int colon = address.LastIndexOf(':');
             if (colon > 0 && ushort.TryParse(address.Substring(colon + 1), out ushort given)) { port = given; address = address.Substring(0, colon); }
-            _game0.Login(address, port, _name.value.Trim(), _password.value, create);
+            _bootstrap.Login(address, port, _name.value.Trim(), _password.value, create);
         }
 
         void Host()
         {
-            if (Filled()) _game0.StartHost(GameArgs.GetPort(GameBootstrap.DefaultPort), _name.value.Trim(), _password.value, true);
+            if (Filled()) _bootstrap.StartHost(GameArgs.GetPort(GameBootstrap.DefaultPort), _name.value.Trim(), _password.value, true);
         }
 
         bool Filled()
         {
-            if (_game0 != null && _name.value.Trim().Length > 0 && _password.value.Length > 0)
+            if (_bootstrap != null && _name.value.Trim().Length > 0 && _password.value.Length > 0)
             {
                 if (_password.value.Length >= Passwords.MinLength && _password.value.Length <= Passwords.MaxLength) return true;
                 _menuMessage.text = $"A password is {Passwords.MinLength} to {Passwords.MaxLength} characters long.";
@@ -114,7 +114,7 @@ namespace GrandLine
         /// <summary>The login screen, with why it is showing (empty on a plain start).</summary>
         public void ShowMenu(GameBootstrap game, string message)
         {
-            _game0 = game;
+            _bootstrap = game;
             _me = null;
             CloseWindow();
             ClosePopup();
@@ -173,8 +173,8 @@ namespace GrandLine
             _menu.style.display = DisplayStyle.None;
             _status.style.display = DisplayStyle.None;
             _game.style.display = DisplayStyle.Flex;
-            NetworkListChanged(player.Inventory); NetworkListChanged(player.Equipment); NetworkListChanged(player.SkillXp);
-            NetworkListChanged(player.BankIds); NetworkListChanged(player.BankCounts); NetworkListChanged(player.Hold);
+            MarkDirtyOnChange(player.Inventory); MarkDirtyOnChange(player.Equipment); MarkDirtyOnChange(player.SkillXp);
+            MarkDirtyOnChange(player.BankIds); MarkDirtyOnChange(player.BankCounts); MarkDirtyOnChange(player.Hold);
             player.Berries.OnValueChanged += (_, _) => _dirty = true;
             player.BankBerries.OnValueChanged += (_, _) => _dirty = true;
             player.Level.OnValueChanged += (_, _) => _dirty = true;
@@ -183,7 +183,7 @@ namespace GrandLine
             ShowTab(_tab ?? "bag");
         }
 
-        void NetworkListChanged(Unity.Netcode.NetworkList<int> list) => list.OnListChanged += _ => _dirty = true;
+        void MarkDirtyOnChange(Unity.Netcode.NetworkList<int> list) => list.OnListChanged += _ => _dirty = true;
 
         /// <summary>A message for this sailor alone.</summary>
         public void Log(string message) => AddLine(message, "log-line");

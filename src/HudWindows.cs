@@ -46,8 +46,7 @@ namespace GrandLine
             var row = Row(parent, "item-" + itemId);
             if (def == null) return row;
             Icon(row, ItemIcons.For(itemId), 20);
-            var name = Text(row, def.Name, "item", ItemDef.GradeColor(def.Grade));
-            name.style.width = 150;
+            Text(row, def.Name, "item", ItemDef.GradeColor(def.Grade)).style.width = 150;
             Text(row, note ?? "", "note", Dim).style.width = 110;
             foreach (var (label, act) in buttons) Btn(row, label, act);
             return row;

@@ -247,8 +247,7 @@ namespace GrandLine
                 if (kind == null || Mathf.Abs(d.x) > MapRange || Mathf.Abs(d.z) > MapRange) continue;
                 MapMark(Icon(_minimap, ItemIcons.ForMap(kind), 14), d, kind);
             }
-            var you = Text(_minimap, "●", "you", Color.white);
-            MapMark(you, Vector3.zero, "you");
+            MapMark(Text(_minimap, "●", "you", Color.white), Vector3.zero, "you");
         }
 
         void MapMark(VisualElement mark, Vector3 offset, string kind)

@@ -112,7 +112,7 @@ namespace GrandLine
         /// </summary>
         public static IslandDef Next(IslandDef from)
         {
-            for (int i = 0; i < All.Length; i++) if ((object)All[i] == (object)from) return All[(i + 1) % All.Length];
+            for (int i = 0; i < All.Length; i++) if (All[i] == from) return All[(i + 1) % All.Length];
             return All[0];
         }
 
@@ -141,7 +141,7 @@ namespace GrandLine
         /// </summary>
         public static IslandDef Get(string id)
         {
-            foreach (var i in All) if (i.Id == id) return i;
+            foreach (var island in All) if (island.Id == id) return island;
             return null;
         }
 
@@ -152,11 +152,11 @@ namespace GrandLine
         public static IslandDef Nearest(Vector3 point)
         {
             IslandDef best = All[0];
-            float dist = float.MaxValue;
-            foreach (var i in All)
+            float bestSqr = float.MaxValue;
+            foreach (var island in All)
             {
-                float dd = (i.Center - point).sqrMagnitude;
-                if (dd < dist) { dist = dd; best = i; }
+                float sqr = (island.Center - point).sqrMagnitude;
+                if (sqr < bestSqr) { bestSqr = sqr; best = island; }
             }
             return best;
         }

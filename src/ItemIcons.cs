@@ -18,13 +18,13 @@ namespace GrandLine
 
         // The tab bar's drawings are not items, so they are cached by name rather than id; the
         // negative ids in the item cache are already taken by ForSlot().
-        private static readonly System.Collections.Generic.Dictionary<string, Texture2D> TabCache =
+        private static readonly System.Collections.Generic.Dictionary<string, Texture2D> NamedCache =
             new System.Collections.Generic.Dictionary<string, Texture2D>();
 
         public static Texture2D ForTab(string tab)
         {
             // A null tab throws here, because Dictionary does not accept null keys.
-            if (TabCache.TryGetValue(tab, out var cached)) return cached;
+            if (NamedCache.TryGetValue(tab, out var cached)) return cached;
             Texture2D tex;
             switch (tab)
             {
@@ -42,7 +42,7 @@ namespace GrandLine
                 // again on every call.
                 default: tex = null; break;
             }
-            if (tex != null) TabCache[tab] = tex;
+            if (tex != null) NamedCache[tab] = tex;
             return tex;
         }
 
@@ -51,10 +51,10 @@ namespace GrandLine
         /// in this class.</summary>
         public static Texture2D ForMap(string kind)
         {
-            // The prefix keeps map kinds apart from tab names, because both share TabCache.
+            // The prefix keeps map kinds apart from tab names, because both share NamedCache.
             // Without it, a map kind named like a tab would return the tab's picture.
             var key = "map:" + kind;
-            if (TabCache.TryGetValue(key, out var cached)) return cached;
+            if (NamedCache.TryGetValue(key, out var cached)) return cached;
             Texture2D tex;
             switch (kind)
             {
@@ -75,7 +75,7 @@ namespace GrandLine
                 case "agility": tex = Render(MapRunner, new Color(0.35f, 0.80f, 0.35f), new Color(0.20f, 0.55f, 0.25f), Gold); break;
                 default: tex = null; break;
             }
-            if (tex != null) TabCache[key] = tex;
+            if (tex != null) NamedCache[key] = tex;
             return tex;
         }
 
@@ -192,7 +192,7 @@ namespace GrandLine
                         'c' => trim,
                         'h' => shine,
                         'o' => edge,
-                        _ => (Color?)null
+                        _ => null
                     };
                     // Texture rows run bottom-up, the drawings top-down.
                     if (px.HasValue) pixels[(Size - 1 - (y + top)) * Size + x] = px.Value;

@@ -99,7 +99,7 @@ namespace GrandLine
     /// <summary>The ferry captain NPC.</summary>
     public class FerryNpc : Harbour
     {
-        private const int HomeFare = 20;
+        private const int FlatFare = 20;
 
         protected override string GreetingFor(PlayerController player) => $"{DisplayName}: \"Where to?\"";
 
@@ -109,7 +109,7 @@ namespace GrandLine
             // rather than priced.
             if (!Open(player, destination)) return -1;
             // A destination fare of zero or less falls back to the flat 20.
-            return destination.Fare > 0 ? destination.Fare : HomeFare;
+            return destination.Fare > 0 ? destination.Fare : FlatFare;
         }
 
         public override string Farewell(IslandDef destination) =>

@@ -301,15 +301,15 @@ namespace GrandLine
             {
                 // Nine beads spread evenly from -75° to +75°, so i/8 runs from 0 to 1. For
                 // example, i = 4 gives 0°, the centre front.
-                float frac = Mathf.Lerp(-75f, 75f, i / 8f) * Mathf.Deg2Rad;
+                float angle = Mathf.Lerp(-75f, 75f, i / 8f) * Mathf.Deg2Rad;
                 // Beads sag lowest at the centre (1.46 - 0.14 = 1.32) and rise toward the sides
                 // (about 1.42 at ±75°).
-                float y = 1.46f - 0.14f * Mathf.Cos(frac);
+                float y = 1.46f - 0.14f * Mathf.Cos(angle);
                 float radX = BodyShape.TorsoHalfWidth(y) + 0.02f;
                 float front = BodyShape.TorsoFront(y) + 0.02f;
                 // The point lies on an ellipse that fits the torso's width and front depth at that
                 // height, pushed out 0.02 so the beads sit on the surface.
-                Vector3 at = new Vector3(Mathf.Sin(frac) * radX, y, Mathf.Cos(frac) * front);
+                Vector3 at = new Vector3(Mathf.Sin(angle) * radX, y, Mathf.Cos(angle) * front);
                 Piece(PrimitiveType.Sphere, transform, at, Vector3.one * 0.045f, look.Second, metal: true);
             }
             // A pendant at the centre front

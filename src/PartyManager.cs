@@ -35,7 +35,7 @@ namespace GrandLine
         {
             if (from == to) { from.Notify("You're already in your own company."); return; }
             // A solo inviter has no party yet; the party is only created when someone accepts.
-            Party party = _byClient.TryGetValue(from.OwnerClientId, out Party p) ? p : null;
+            _byClient.TryGetValue(from.OwnerClientId, out Party party);
             if (party != null && party.Leader != from.OwnerClientId)
             { from.Notify("Only the leader can invite."); return; }
             if (party != null && party.Members.Count >= MaxSize)
@@ -155,10 +155,10 @@ namespace GrandLine
         /// handle; default when there's no party left).
         void Publish(Party party)
         {
-            PlayerController lp = Find(party.Leader);
+            PlayerController leaderPlayer = Find(party.Leader);
             // A party of one, or a leader not found, publishes the default value, which members
             // read as no party.
-            FixedString32Bytes leader = party.Members.Count > 1 && lp != null ? lp.Name.Value : default;
+            FixedString32Bytes leader = party.Members.Count > 1 && leaderPlayer != null ? leaderPlayer.Name.Value : default;
             foreach (ulong id in party.Members)
             {
                 var member = Find(id);

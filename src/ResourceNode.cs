@@ -196,11 +196,11 @@ namespace GrandLine
                         {
                             Vector3 a = Lean(i * h / 6), b = Lean((i + 1) * h / 6);
                             // Segments taper from 0.44 to 0.29 across the six pieces.
-                            float r2 = 0.44f - i * 0.03f;
+                            float thickness = 0.44f - i * 0.03f;
                             // Cylinder primitives are two units tall, so a y scale of about half
                             // the segment length spans it, with a little extra to close the
                             // joints.
-                            Transform segment = Piece(PrimitiveType.Cylinder, _full, (a + b) * 0.5f, new Vector3(r2, (b - a).magnitude * 0.56f, r2), bark);
+                            Transform segment = Piece(PrimitiveType.Cylinder, _full, (a + b) * 0.5f, new Vector3(thickness, (b - a).magnitude * 0.56f, thickness), bark);
                             segment.localRotation = Quaternion.FromToRotation(Vector3.up, b - a);
                         }
                         Vector3 top = Lean(h);

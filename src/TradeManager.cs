@@ -46,7 +46,7 @@ namespace GrandLine
             if (Trading(from.OwnerClientId)) { from.Notify("You're already trading."); return; }
             if (Trading(to.OwnerClientId)) { from.Notify($"{to.Name.Value} is busy trading."); return; }
             // Range is checked only when asking; afterwards Check enforces it every tick.
-            if (!Close(from, to)) { from.Notify($"{to.Name.Value} is too far away to trade with."); return; }
+            if (!InRange(from, to)) { from.Notify($"{to.Name.Value} is too far away to trade with."); return; }
 
             // A standing request from the other side upgrades straight into an open trade.
             if (_requests.TryGetValue(to.OwnerClientId, out var asked)
@@ -133,7 +133,7 @@ namespace GrandLine
             var other = PartyManager.Find(session.Other(player.OwnerClientId).Client);
             if (other == null) { End(session, "The other side has gone."); return; }
             if (player.Dead.Value || other.Dead.Value) { End(session, "The trade is off."); return; }
-            if (!Close(player, other)) End(session, "You've drifted too far apart to trade.");
+            if (!InRange(player, other)) End(session, "You've drifted too far apart to trade.");
         }
 
         public void Forget(ulong client)
@@ -194,7 +194,7 @@ namespace GrandLine
                 if (CountInBag(player, pair.Key) < pair.Value)
                     return $"{player.Name.Value} no longer has everything they offered.";
             // Room check is net: what leaves vs what arrives.
-            if (player.BagCount - mine.Items.Count + theirs.Items.Count > 28)
+            if (player.BagCount - mine.Items.Count + theirs.Items.Count > Items.BagSize)
                 return $"{player.Name.Value} doesn't have room in their bag.";
             return null;
         }
@@ -244,7 +244,7 @@ namespace GrandLine
                 session.A.Items, session.A.Berries, session.A.Accepted);
         }
 
-        static bool Close(PlayerController a, PlayerController b) =>
+        static bool InRange(PlayerController a, PlayerController b) =>
             Vector3.Distance(a.transform.position, b.transform.position) <= Range;
 
         static int Count(List<int> list, int id)

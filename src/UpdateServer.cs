@@ -129,10 +129,10 @@ namespace GrandLine
             using (FileStream f = File.OpenRead(file))
             {
                 string type = name.EndsWith(".json") ? "application/json" : "application/zip";
-                byte[] head2 = Encoding.ASCII.GetBytes(
+                byte[] header = Encoding.ASCII.GetBytes(
                     $"HTTP/1.0 200 OK\r\nContent-Type: {type}\r\nContent-Length: {f.Length}\r\n"
                     + "Cache-Control: no-cache\r\nConnection: close\r\n\r\n");
-                stream.Write(head2, 0, head2.Length);
+                stream.Write(header, 0, header.Length);
                 // Headers go first with the file's length, and the body is copied in 64 KB chunks
                 // without buffering the whole file.
                 f.CopyTo(stream, 64 * 1024);                      // streams straight from disk to socket

@@ -138,20 +138,20 @@ namespace GrandLine
             if (Directory.Exists(unpacked)) Directory.Delete(unpacked, true);
             using (var archive = new ZipArchive(new MemoryStream(zip))) archive.ExtractToDirectory(unpacked);
 
-            string game = Q(Environment.ProcessPath);
+            string game = ShellQuote(Environment.ProcessPath);
             File.WriteAllText(script, "#!/bin/sh\n"
                 + $"# Installs GrandLine {version} once the game (process {Environment.ProcessId}) has exited.\n"
                 + $"while kill -0 {Environment.ProcessId} 2>/dev/null; do sleep 1; done\n"
-                + $"echo \"Installing {version} from {unpacked} into {install}\" > {Q(log)}\n"
-                + $"if cp -Rf {Q(unpacked + "/.")} {Q(install + "/")} >> {Q(log)} 2>&1; then\n"
-                + $"  rm -rf {Q(unpacked)}; exec {game} -updated {version}\n"
+                + $"echo \"Installing {version} from {unpacked} into {install}\" > {ShellQuote(log)}\n"
+                + $"if cp -Rf {ShellQuote(unpacked + "/.")} {ShellQuote(install + "/")} >> {ShellQuote(log)} 2>&1; then\n"
+                + $"  rm -rf {ShellQuote(unpacked)}; exec {game} -updated {version}\n"
                 + "fi\n"
-                + $"exec {game} -update-failed {Q(log)}\n");
+                + $"exec {game} -update-failed {ShellQuote(log)}\n");
             Process.Start(new ProcessStartInfo("/bin/sh", new[] { script }) { UseShellExecute = false });
             UnityEngine.Debug.Log($"[Updater] Version {version} unpacked to {unpacked}; {script} installs it when the game exits");
         }
 
         /// <summary>A word for the shell, quoted whole.</summary>
-        static string Q(string word) => "'" + word.Replace("'", "'\\''") + "'";
+        static string ShellQuote(string word) => "'" + word.Replace("'", "'\\''") + "'";
     }
 }

@@ -51,8 +51,8 @@ namespace GrandLine
         /// <summary>Rotation facing the square from the given point; no offset.</summary>
         public static Quaternion Facing(float x, float z)
         {
-            // Points from the plot toward the square centre at (0, SquareZ).
-            Vector3 to = new Vector3(0 - x, 0, SquareZ - z);
+            // Points from the plot toward the square centre at (SquareX, SquareZ).
+            Vector3 to = new Vector3(SquareX - x, 0, SquareZ - z);
             // LookRotation needs a non-zero direction, so a point on or near the square centre
             // gets no rotation.
             return to.sqrMagnitude >= 0.01f ? Quaternion.LookRotation(to) : Quaternion.identity;

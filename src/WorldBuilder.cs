@@ -37,17 +37,17 @@ namespace GrandLine
             _root = new GameObject("World").transform;
             foreach (IslandDef island in Islands.All)
             {
-                Transform at = new GameObject("Island " + island.Id).transform;
-                at.SetParent(_root, false);
-                at.position = island.Center;
-                Ground(at, island.Center + Vector3.down * 0.5f, new Vector3(island.Size, 1f, island.Size),
+                Transform islandRoot = new GameObject("Island " + island.Id).transform;
+                islandRoot.SetParent(_root, false);
+                islandRoot.position = island.Center;
+                Ground(islandRoot, island.Center + Vector3.down * 0.5f, new Vector3(island.Size, 1f, island.Size),
                        island.Style == "jungle" ? new Color(0.3f, 0.5f, 0.22f) : new Color(0.55f, 0.62f, 0.35f));
                 // The dock runs from the shore out past the landing point.
                 Vector3 shore = island.Center + new Vector3(island.DockOffset.x, 0f, Mathf.Sign(island.DockOffset.z) * island.Half);
                 Vector3 dockCentre = (shore + island.Dock) / 2f + Vector3.down * 0.2f;
                 float dockLength = Vector3.Distance(shore, island.Dock) + 8f;
-                Ground(at, dockCentre, new Vector3(6f, 0.4f, dockLength), new Color(0.45f, 0.33f, 0.2f));
-                if (HasVillage(island)) BuildVillage(at, island);
+                Ground(islandRoot, dockCentre, new Vector3(6f, 0.4f, dockLength), new Color(0.45f, 0.33f, 0.2f));
+                if (HasVillage(island)) BuildVillage(islandRoot, island);
             }
             Debug.Log($"[GrandLine] World built: {Islands.All.Length} islands");
         }
